@@ -1,0 +1,18 @@
+using System.IO;
+
+using GarviVo.FileUtil;
+using GarviVo.Parsers.Contacts;
+
+namespace GarviVo.Parsers.Information
+{
+    /// <summary>
+    /// Unkown is the fallback member and is spelled as it stands.
+    /// </summary>
+    public enum AttachmentType {
+        Video,
+        Recording,
+        Image,
+        File,
+        Unkown
+    } 
+}
