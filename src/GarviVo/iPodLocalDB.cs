@@ -1,4 +1,3 @@
-using System.Management;
 using GarviVo.CommonEnum;
 using GarviVo.CPod;
 using GarviVo.Parsers;

@@ -1,4 +1,3 @@
-using calriVioTrans.Base.Enums;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,3 @@
-using GarviVo.FileUtil;
-using System.Data.SQLite;
 
 namespace GarviVo.Parsers.Backup {
     /// <summary>

@@ -1,7 +1,5 @@
 using System.IO;
 
-using GarviVo.FileUtil;
-using GarviVo.Parsers.Contacts;
 
 namespace GarviVo.Parsers.Information
 {

@@ -1,5 +1,3 @@
-using SQLite;
-using GarviVo.FileUtil;
 
 namespace GarviVo.Parsers.Photo
 {

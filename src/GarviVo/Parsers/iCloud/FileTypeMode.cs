@@ -1,8 +1,5 @@
 using GarviVo.Transfer;
-using System.Data.SQLite;
-using GarviVo.Parsers.Contacts;
 using GarviVo.Parsers.Photo;
-using calriVioHelper.i;
 
 namespace GarviVo.Parsers.iCloud
 {

@@ -1,4 +1,3 @@
-using DorlaNo.Parsers.iTunesCDB;
 
 namespace GarviVo.Parsers.iTunesCDB.Sync
 {

@@ -1,5 +1,4 @@
 using GarviVo.Transfer;
-using GarviVo.FileUtil;
 using GarviVo.Parsers.Backup;
 
 namespace GarviVo.Transfer.Util.Photo
