@@ -3,7 +3,7 @@ namespace GarviVo
     public enum IPodFamily
     {
         /// <summary>
-        /// Device models in release order, implicitly numbered from iPod_Gen1_Gen2 = 0.
+        /// Device models grouped by line (iPod, iPhone, iPad), implicitly numbered from iPod_Gen1_Gen2 = 0.
         /// </summary>
         iPod_Gen1_Gen2, iPod_Gen3, iPod_Gen4, iPod_Gen4_2, iPod_Gen5, iPod_Mini, iPod_Classic,
         iPod_Nano_Gen1, iPod_Nano_Gen2, iPod_Nano_Gen3, iPod_Nano_Gen4, iPod_Nano_Gen5, iPod_Nano_Gen6, iPod_Nano_Gen7,
