@@ -773,11 +773,13 @@ namespace DorlaNo.Parsers.Photo
                             // asset once for each matching sidecar row.
                             if (CheckTableNameisExist("ZSIDECARFILE"))
                             {
-                                // ZFILENAME is qualified with c, the sidecar file name, because
-                                // both tables may carry a column of that name.
+                                // ZFILENAME is qualified with c, the sidecar file name, in the
+                                // condition and with a, the asset's file name, in the column list,
+                                // because both tables may carry a column of that name.
                                 sql = @"select {0} FROM " + AssetTable + @" as a, ZADDITIONALASSETATTRIBUTES b,ZSIDECARFILE as c
                                ON a.zadditionalattributes=b.Z_PK
                                     WHERE  a.Z_PK=c.ZASSET AND a.zadditionalattributes=b.Z_PK and ZDIRECTORY IS NOT NULL AND c.ZFILENAME IS NOT NULL and a.ZKINDSUBTYPE=2 and a.ZSAVEDASSETTYPE!=4 AND ZTRASHEDSTATE=0 AND ZHIDDEN=0 order by ZDATECREATED";
+                                field = field.Replace(",ZFILENAME,", ",a.ZFILENAME,");
                             }
                             else
                             {

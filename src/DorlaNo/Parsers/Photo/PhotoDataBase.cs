@@ -255,7 +255,10 @@ namespace DorlaNo.Parsers.Photo
             {
                 // After a failed open the connection is dropped, so the next OpenConnection builds
                 // a new one from _connStr.
-                _photoConnection = null;
+                lock (this)
+                {
+                    _photoConnection = null;
+                }
                 isOpen = false;
 
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}",
@@ -269,24 +272,27 @@ namespace DorlaNo.Parsers.Photo
         /// </summary>
         protected void CloseConnection()
         {
-            // Removes one entry per call; a thread that opened twice must close twice before the
-            // connection is closed.
-            ConnectionChildren.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
-            // The connection is closed only when no thread still holds it, so one thread finishing
-            // does not cut off another mid-query.
-            if (ConnectionChildren.Count <= 0)
+            lock (this)
             {
-                if (_photoConnection != null)
+                // Removes one entry per call; a thread that opened twice must close twice before the
+                // connection is closed.
+                ConnectionChildren.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                // The connection is closed only when no thread still holds it, so one thread finishing
+                // does not cut off another mid-query.
+                if (ConnectionChildren.Count <= 0)
                 {
-                    lock (_photoConnection)
+                    if (_photoConnection != null)
                     {
-                        try
+                        lock (_photoConnection)
                         {
-                            _photoConnection.Close();
-                        }
-                        catch (Exception ex)
-                        {
-                            LogMessager.WriteInfo("Close Photo DataBase Exception:" + ex.Message);
+                            try
+                            {
+                                _photoConnection.Close();
+                            }
+                            catch (Exception ex)
+                            {
+                                LogMessager.WriteInfo("Close Photo DataBase Exception:" + ex.Message);
+                            }
                         }
                     }
                 }

@@ -82,7 +82,7 @@ namespace GarviVo.Parsers.Photo
                             photo.Filename = reader.GetString(11);
 
                             photo.Duration = reader.GetDouble(12);
-                            photo.RecordModDate = reader.GetFloat(13);
+                            photo.RecordModDate = reader.GetDouble(13);
                             photo.FileSize = reader.GetInt64(14);
                             photo.IsZDB = reader.GetBoolean(15);
 

@@ -107,11 +107,11 @@ namespace GarviVo.Parsers.Photo
                             }
                         }
                     }
-                    // The album is cleared only when at least one linked photo was found. An album
-                    // whose links are all gone keeps its previous photo list.
+                    // The album is cleared first, so an album whose links are all gone ends up
+                    // empty.
+                    photoAlbum.AllPhotoList.Clear();
                     if (photolist != null && photolist.Count() > 0)
                     {
-                        photoAlbum.AllPhotoList.Clear();
                         sqlCommand.Clear();
 
                         sqlCommand.Append("SELECT a.ZSAVEDASSETTYPE,a.ZTHUMBNAILINDEX,a.ZDATECREATED,a.ZMODIFICATIONDATE,a.ZUNIFORMTYPEIDENTIFIER,");
@@ -353,17 +353,17 @@ namespace GarviVo.Parsers.Photo
                     {
                         while (reader.Read())
                         { 
-                            // The check is against null, not DBNull. A row returned by a MAX
-                            // subquery always has a Z_PK.
+                            // The key is checked against null, not DBNull. A row returned by a
+                            // MAX subquery always has a Z_PK.
                             _ipod.LastphotoKey = reader["Z_PK"] != null ? Convert.ToInt32(reader["Z_PK"]) : 0;
                             SysLog.LogMessager.WriteInfo("Photos Max Key:" + _ipod.LastphotoKey);
-                            object objUUID = reader["ZUUID"] != null ? reader["ZUUID"] : null;
+                            object objUUID = reader["ZUUID"] != DBNull.Value ? reader["ZUUID"] : null;
                             if (objUUID != null)
                             {
                                 byte[] byteData = objUUID as byte[];
-                                // The UUID is hex-encoded without padding, and zero bytes are
-                                // dropped, before being split into dashed groups. The result can
-                                // differ from the GUID form used for album UUIDs.
+                                // The UUID is hex-encoded, two digits a byte, before being split
+                                // into dashed groups. The result can differ from the GUID form used
+                                // for album UUIDs.
                                 string StringUUID = bytesToHexString(byteData);
                                 _ipod.LastphotoUUID = CreatePhotoUUID(StringUUID);
                                 SysLog.LogMessager.WriteInfo("Last photo UUID:" + _ipod.LastphotoUUID);
@@ -886,8 +886,8 @@ namespace GarviVo.Parsers.Photo
         }
 
         /// <summary>
-        /// Each byte becomes lowercase hex with no zero padding, and bytes equal to zero are
-        /// skipped. Example: {0x0A, 0x00, 0xFF} gives "aff". Returns null for null or empty input.
+        /// Each byte becomes two digits of lowercase hex. Example: {0x0A, 0x00, 0xFF} gives
+        /// "0a00ff". Returns null for null or empty input.
         /// </summary>
         public static string bytesToHexString(byte[] src)
         {
@@ -898,7 +898,7 @@ namespace GarviVo.Parsers.Photo
             }
             for (int i = 0; i < src.Length; i++)
             {
-                string v = Convert.ToString(src[i], 16);
+                string v = src[i].ToString("x2");
                 if (v != "0")
                 {
                     stringBuilder.Append(v);

@@ -109,17 +109,17 @@ namespace GarviVo.Parsers.Photo
                         }
                     }
 
-                    // The album's existing photos are only cleared when at least one membership
-                    // row was found. An album with no members keeps its previous list.
+                    // The album's existing photos are cleared first, so an album with no members
+                    // ends up empty.
+                    photoAlbum.AllPhotoList.Clear();
                     if ((cameraRollKeys != null) && (cameraRollKeys.Count() > 0))
                     {
-                        photoAlbum.AllPhotoList.Clear();
 
                         StringBuilder queryZGENERICASSETSql = new StringBuilder();
                         queryZGENERICASSETSql.Append("SELECT a.ZSAVEDASSETTYPE,a.ZTHUMBNAILINDEX,a.ZDATECREATED,a.ZMODIFICATIONDATE,a.ZUNIFORMTYPEIDENTIFIER,");
                         queryZGENERICASSETSql.Append("b.ZEMBEDDEDTHUMBNAILHEIGHT,b.ZEMBEDDEDTHUMBNAILLENGTH,b.ZEMBEDDEDTHUMBNAILOFFSET,");
                         queryZGENERICASSETSql.Append("b.ZEMBEDDEDTHUMBNAILWIDTH,b.ZORIGINALORIENTATION,a.ZDIRECTORY,a.ZFILENAME,a.ZTITLE,");
-                        queryZGENERICASSETSql.Append("b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME ");
+                        queryZGENERICASSETSql.Append("b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,a.ZUUID,a.ZKINDSUBTYPE,b.ZORIGINALFILENAME ");
                         queryZGENERICASSETSql.Append("FROM ZGENERICASSET a LEFT OUTER JOIN ZADDITIONALASSETATTRIBUTES b ");
                         queryZGENERICASSETSql.Append("WHERE a.ZADDITIONALATTRIBUTES==b.Z_PK AND a.Z_PK=");
                         foreach (Photo key in cameraRollKeys)
@@ -350,7 +350,7 @@ namespace GarviVo.Parsers.Photo
                             // stored key and UUID stay unchanged.
                             _ipod.LastphotoKey = dataReader["Z_PK"] != null ? Convert.ToInt32(dataReader["Z_PK"]) : 0;
                             ToolsHelper.SysLog.LogMessager.WriteInfo("Photos Max Key:" + _ipod.LastphotoKey);
-                            object UUIDValues = dataReader["ZUUID"] != null ? dataReader["ZUUID"] : null;
+                            object UUIDValues = dataReader["ZUUID"] != DBNull.Value ? dataReader["ZUUID"] : null;
                             if (UUIDValues != null)
                             {
                                 string strUUIDValues = "";
@@ -1028,10 +1028,8 @@ namespace GarviVo.Parsers.Photo
         }
 
         /// <summary>
-        /// Each byte is written as lowercase hex with no zero padding, and bytes equal to zero are
-        /// left out. For example, {0x0A, 0x00, 0xFF} gives "aff". The result can therefore be
-        /// shorter than two characters per byte. A null or empty array returns null, not an empty
-        /// string.
+        /// Each byte is written as two digits of lowercase hex. For example, {0x0A, 0x00, 0xFF}
+        /// gives "0a00ff". A null or empty array returns null, not an empty string.
         /// </summary>
         public static string bytesToHexString(byte[] src)
         {
@@ -1042,7 +1040,7 @@ namespace GarviVo.Parsers.Photo
             }
             for (int i = 0; i < src.Length; i++)
             {
-                string v = Convert.ToString(src[i], 16);
+                string v = src[i].ToString("x2");
                 if (v != "0")
                 {
                     sb.Append(v);

@@ -33,6 +33,9 @@ namespace GarviVo.Parsers.Photo
 
 		public bool isRefreshComplete;
 		
+		// Serial numbers whose refresh is complete, so one device's refresh does not skip another's.
+		private HashSet<string> _refreshCompleteSerials = new HashSet<string>();
+		
 		
         private static PhotoManage _instence = null;
         /// <summary>
@@ -100,18 +103,20 @@ namespace GarviVo.Parsers.Photo
 			    if (isSetRefreshCompleteToFalse)
 			    {
 			        isRefreshComplete = false;
+			        _refreshCompleteSerials.Remove(serialNumber);
 			    }
 				PhotoDataAccess photoDataAccess = null;
                 IPod iPod = CIPodManager.getInstence().GetCIPodByKey(serialNumber);
 			    if (CachesPhotoData.ContainsKey(serialNumber))
 				{
                     photoDataAccess = CachesPhotoData[serialNumber];
-					if(!isRefreshComplete)
+					if(!_refreshCompleteSerials.Contains(serialNumber))
 					{
-					    // The path is cleared before the delete, so TryDeleteFile is handed an
-					    // empty string and a full reload depends on what it returns for that.
+					    // The old database file is deleted and the path cleared, so a full reload
+					    // fetches a new copy from the device.
+					    string photoNativeDbPath = photoDataAccess.PhotoNativeDbPath;
 					    photoDataAccess.PhotoNativeDbPath = "";
-						if(ToolsHelper.Tool.Tools.TryDeleteFile(photoDataAccess.PhotoNativeDbPath))
+						if(ToolsHelper.Tool.Tools.TryDeleteFile(photoNativeDbPath))
 						{
 							if (isRefreshAll)
 							{
@@ -137,25 +142,32 @@ namespace GarviVo.Parsers.Photo
 			    // Set true even when the serial number is not cached, so a later call skips the
 			    // reload unless it passes isSetRefreshCompleteToFalse.
 			    isRefreshComplete = true;
+			    _refreshCompleteSerials.Add(serialNumber);
 			    return photoDataAccess;
 			}
 		}
 		
 		
 		/// <summary>
-		/// This runs without photoLock or photoStatsLock, so it can race with the loaders; the
+		/// This takes photoLock and photoStatsLock, so it does not race with the loaders; the
 		/// entry is disposed before it is removed.
 		/// </summary>
 		public void RemovePhotoDataCaches(string serialNumber)
 		{
-			if (CachesPhotoData.ContainsKey(serialNumber))
+			lock (photoLock)
 			{
-				CachesPhotoData[serialNumber].OnDisposable();
-                CachesPhotoData.Remove(serialNumber);
+				if (CachesPhotoData.ContainsKey(serialNumber))
+				{
+					CachesPhotoData[serialNumber].OnDisposable();
+					CachesPhotoData.Remove(serialNumber);
+				}
 			}
-			if (CachesPhotoStatsData.ContainsKey(serialNumber))
+			lock (photoStatsLock)
 			{
-                CachesPhotoStatsData.Remove(serialNumber);
+				if (CachesPhotoStatsData.ContainsKey(serialNumber))
+				{
+					CachesPhotoStatsData.Remove(serialNumber);
+				}
 			}
 		}
 		

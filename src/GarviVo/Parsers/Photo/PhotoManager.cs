@@ -146,11 +146,9 @@ namespace GarviVo.Parsers.Photo
                                 DateTime windowsTime = iosTime.AddSeconds(d);
                                 string dateTimeTitle = windowsTime.ToString("yyyy-MM-dd HH:mm");
                                 photoAlbum.Title = dateTimeTitle;
-                                // With j fixed at 1, every burst album gets kind -5, not -4, so
-                                // SetAlbumType takes its default branch: the type becomes
-                                // CustomerAlbum, MyAlbumCount grows by one and the date title is
-                                // kept.
-                                photoAlbum.AlbumKind = photoBurstskind - j;
+                                // Every burst album gets kind -4, so SetAlbumType types it as
+                                // PhotoBursts and keeps the date title.
+                                photoAlbum.AlbumKind = photoBurstskind;
                                 photoAlbum.IsDeviceAlbum = true;
                                 // A burst has one row per frame, so only the first row for each
                                 // burst id makes an album; later frames of the same burst are
@@ -190,6 +188,7 @@ namespace GarviVo.Parsers.Photo
             catch (SQLiteException ex)
             {
                 LogMessager.WriteInfo("get photo Bursts albums error:" + ex.StackTrace.ToString());
+                CloseConnection();
             }
             return photoAlbums;
         }        
@@ -291,7 +290,7 @@ namespace GarviVo.Parsers.Photo
                                SetAlbumType(photoAlbum, title);                              
                                // CheckicloudShareInfo reads the owner columns by name, so it must
                                // only run on readers from the query that selects them.
-                               if (ConvertVersion()>=7)
+                               if (querySuccessful)
                                {
                                    CheckicloudShareInfo(photoAlbum, reader);
                                }
@@ -436,6 +435,7 @@ namespace GarviVo.Parsers.Photo
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("query photoBursts error:" + ex.StackTrace.ToString());
+                CloseConnection();
             }
             return results;
         }
@@ -481,6 +481,7 @@ namespace GarviVo.Parsers.Photo
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Get panoramas photos error:" + ex.StackTrace.ToString());
+                CloseConnection();
             }
             return results;
         }
@@ -523,6 +524,7 @@ namespace GarviVo.Parsers.Photo
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("read Time-lapse photo error:" + ex.StackTrace.ToString());
+                CloseConnection();
             }
             return results;
         }
@@ -601,7 +603,7 @@ namespace GarviVo.Parsers.Photo
                         // recordModDate in column 2.
                         query = @"select b.primarykey,title,recordModDate,filename,directory,width,height" + avalanche +
                            @" from PhotoAlbumToPhotoJoin as a,Photo as b 
-                            where a.right = b.primarykey order by recordModDate";
+                            where a.right = b.primarykey and a.left = @albumKey order by recordModDate";
                     }
                     else if (_iosVersion == "5")
                     {

@@ -45,11 +45,12 @@ namespace GarviVo.Parsers.Photo.PhotoCDB
         /// <param name="ImageAlbum">相簿</param>
         public void SetPhotoArtwork(String filename, ImageAlbum ImageAlbum)
         {
-            // The image is disposed after the save so the file on disk is not kept locked; if
-            // SetPhotoArtwork throws, it is not disposed.
-            Image image = Image.FromFile(filename);
-            this.PhotoDB.SetPhotoArtwork(ImageAlbum, image, filename, 0);
-            image.Dispose();
+            // The image is disposed after the save so the file on disk is not kept locked, also
+            // when SetPhotoArtwork throws.
+            using (Image image = Image.FromFile(filename))
+            {
+                this.PhotoDB.SetPhotoArtwork(ImageAlbum, image, filename, 0);
+            }
         }
 
         /// <summary>
@@ -62,17 +63,21 @@ namespace GarviVo.Parsers.Photo.PhotoCDB
             if (filePath != null && filePath.Length > 0)
             {
                 // StartSync and EndSync wrap the whole batch so the database is saved only once,
-                // after every file has been added.
+                // after every file has been added. EndSync runs also when a file fails to load.
                 this._ipod.StartSync();
-
-                foreach (string modelpath in filePath)
+                try
                 {
-                    SetPhotoArtwork(modelpath, ImageAlbum);
+                    foreach (string modelpath in filePath)
+                    {
+                        SetPhotoArtwork(modelpath, ImageAlbum);
+                    }
+
+                    this._ipod.PrDB.SavePhoto();
                 }
-
-                this._ipod.PrDB.SavePhoto();
-
-                this._ipod.EndSync();
+                finally
+                {
+                    this._ipod.EndSync();
+                }
             }
         }
 
