@@ -69,16 +69,17 @@ namespace GarviVo.Tests
         }
 
         [Fact]
-        public void ModelsWithoutH264DifferInTheirH264AudioFormat()
+        public void ModelWithoutH264HasNoH264AudioWhileEarlyPhonesHaveBoth()
         {
             DeviceEntity nano = new DeviceEntity(IPodFamily.iPod_Nano_Gen3);
             DeviceEntity phone = new DeviceEntity(IPodFamily.iPhone_3GS);
 
             Assert.False(nano.IsSupportH264);
             Assert.Equal(MediaFormatEnum.Unknown, nano.H264AudioFormat);
-            Assert.False(phone.IsSupportH264);
+            Assert.True(phone.IsSupportH264);
+            Assert.Equal(1500000L, phone.H264VideoMaxBitrate);
             Assert.Equal(MediaFormatEnum.AAC, phone.H264AudioFormat);
-            Assert.Equal(0L, phone.H264AudioMaxBitrate);
+            Assert.Equal(160000L, phone.H264AudioMaxBitrate);
             Assert.True(phone.IsSupportMPEG4);
         }
 

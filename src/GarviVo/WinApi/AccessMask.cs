@@ -30,7 +30,7 @@ namespace GarviVo.WinApi
         /// 0x8 | READ_ATTRIBUTES 0x80.
         /// </summary>
         FILE_GENERIC_READ = 0x00120089,
-        FILE_GENERIC_WRITE = 0x00120112,
+        FILE_GENERIC_WRITE = 0x00120116,
         GENERIC_WRITE = 0x40000000,
         GENERIC_EXECUTE = 0x20000000,
         GENERIC_ALL = 0x10000000,

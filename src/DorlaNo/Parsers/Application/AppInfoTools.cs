@@ -234,6 +234,7 @@ namespace DorlaNo.Parsers.Application
                 // Errors are logged and swallowed, and callers only ever see a null icon.
                 LogMessager.Write(String.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.FatalError);
                 iconData = null;
+                CloseAppSpringBoard();
 
             }
 
@@ -389,6 +390,7 @@ namespace DorlaNo.Parsers.Application
             {
                 LogMessager.Write(String.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.FatalError);
                 isSuccess = false;
+                CloseAppSpringBoard();
             }
             return isSuccess;
         }

@@ -3,8 +3,8 @@ using System;
 namespace GarviVo.Converter.ConvertTools
 {
     /// <summary>
-    /// Singly linked FIFO. EnQueue and DeQueue take lockQueue so both can be called from different
-    /// threads on one instance.
+    /// Singly linked FIFO. InitQueue, EnQueue and DeQueue take lockQueue so they can be called from
+    /// different threads on one instance.
     /// </summary>
     public class Queue<T> : IDisposable
     {
@@ -23,8 +23,11 @@ namespace GarviVo.Converter.ConvertTools
 
         public void InitQueue()
         {
-            head = rear = null;
-            length = 0;
+            lock (lockQueue)
+            {
+                head = rear = null;
+                length = 0;
+            }
             GC.Collect();
         }
 

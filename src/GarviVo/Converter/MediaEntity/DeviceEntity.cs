@@ -499,23 +499,20 @@ namespace GarviVo.Converter.MediaEntity
                     this.IsSupportAAC = false;
                     this.AudioMaxBitrate = 320000L;
                     return;
-                // H.264 is off, yet H264AudioFormat is still AAC with a zero bitrate. Check
-                // IsSupportH264 rather than the audio format. MPEG4VideoMaxBitrate is assigned
-                // last in this case, after the H.264 fields.
+                // H.264 as on the original iPhone below. MPEG4VideoMaxBitrate is assigned last
+                // in this case, after the H.264 fields.
                 case IPodFamily.iPod_Touch_1:
                 case IPodFamily.iPod_Touch_2:
                 case IPodFamily.iPod_Touch_3:
-                // iPhone 3GS sits in this group without H.264, while the original iPhone below has
-                // it.
                 case IPodFamily.iPhone_3G:
                 case IPodFamily.iPhone_3GS:
                     this.IsSupportMPEG4 = true;
                     this.MPEG4AudioFormat = MediaFormatEnum.AAC;
                     this.MPEG4AudioMaxBitrate = 160000L;
-                    this.IsSupportH264 = false;
-                    this.H264VideoMaxBitrate = 0L;
+                    this.IsSupportH264 = true;
+                    this.H264VideoMaxBitrate = 1500000L;
                     this.H264AudioFormat = MediaFormatEnum.AAC;
-                    this.H264AudioMaxBitrate = 0L;
+                    this.H264AudioMaxBitrate = 160000L;
                     this.MPEG4VideoMaxBitrate = 2500000L;
                     this.ScreenWidth = 480;
                     this.ScreenHeight = 320;

@@ -100,9 +100,9 @@ namespace GarviVo.Parsers.DeviceTools
             CloseDiagnostics();
 
             // The config blob is read after the diagnostics session has been closed. If it is
-            // null, AnalyzeSyscfgData leaves _syscfgDataDict unset and the SyscfgEnum lookups
-            // return their defaults.
-            byte[] syscfgData = _iphone.GetSyscfgData();
+            // null, or there is no phone, AnalyzeSyscfgData leaves _syscfgDataDict unset and the
+            // SyscfgEnum lookups return their defaults.
+            byte[] syscfgData = _iphone?.GetSyscfgData();
             AnalyzeSyscfgData(syscfgData);
 
             // Get ReleaseDate
@@ -127,7 +127,7 @@ namespace GarviVo.Parsers.DeviceTools
             int week = 0;
             // The week is written through ref. A serial of five characters or fewer leaves it at
             // 0.
-            GetDeviceReleaseDate(_iphone.SerialNumber, ref week);
+            GetDeviceReleaseDate(_iphone?.SerialNumber, ref week);
 
             // tool info
             LoadDevOtherInfo();
@@ -698,7 +698,7 @@ namespace GarviVo.Parsers.DeviceTools
             {
                 try
                 {
-                    val = Convert.ToDouble(GetDiagnosticsProperty(_powerInfoDict, PowerInfoEnum.DesignCapacity.ToString())) / Convert.ToDouble(GetDiagnosticsProperty(_powerInfoDict, PowerInfoEnum.DesignCapacity.ToString()));
+                    val = Convert.ToDouble(GetDiagnosticsProperty(_powerInfoDict, PowerInfoEnum.NominalChargeCapacity.ToString())) / Convert.ToDouble(GetDiagnosticsProperty(_powerInfoDict, PowerInfoEnum.DesignCapacity.ToString()));
                 }
                 catch (Exception)
                 {

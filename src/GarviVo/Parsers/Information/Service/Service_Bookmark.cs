@@ -63,7 +63,7 @@ namespace GarviVo.Parsers.Information.Service
                 do
                 {
                     replies = mobieSyncInstence.SendMessageGetReply(mobieSyncInstence.mobieSync.SendMsg, true);
-                } while (replies != null && replies[0].ToString().Trim() != "SDMessageDeviceReadyToReceiveChanges");
+                } while (replies != null && replies.Count > 0 && replies[0].ToString().Trim() != "SDMessageDeviceReadyToReceiveChanges");
 
                 //End the sync session if successful...
                 if (mobieSyncInstence.mobieSync.MobileSyncStatus)

@@ -153,9 +153,9 @@ namespace GarviVo.Parsers.Information.Service
 			List<object> plist = PrepareCalendarPlist(sourceCalendars, InformationOperationType.Modify);
 			PListReadWrite.InsertLineBreaks = true;
 			plistXml = PListReadWrite.writeXml(plist);
-			mobieSyncInstence.SendMessageGetReply(plistXml, ack: true);
+			List<object> reciveObj = mobieSyncInstence.SendMessageGetReply(plistXml, ack: true);
 			mobieSyncInstence.EndSession(ServiceParameter.CalendarsDomain);
-			return true;
+			return reciveObj != null;
 		}
 
 		public bool DeleteCalendars(List<CalendarEvent> calendars)
@@ -163,9 +163,9 @@ namespace GarviVo.Parsers.Information.Service
 			string plistXml = "";
 			mobieSyncInstence.InsertSession(ServiceParameter.CalendarsDomain, ServiceParameter.CalendarsAnchor);
 			plistXml = PListReadWrite.writeXml(PrepareCalendarPlist(calendars, InformationOperationType.Delete));
-			mobieSyncInstence.SendMessageGetReply(plistXml, ack: true);
+			List<object> reciveObj = mobieSyncInstence.SendMessageGetReply(plistXml, ack: true);
 			mobieSyncInstence.EndSession(ServiceParameter.CalendarsDomain);
-			return true;
+			return reciveObj != null;
 		}
 
 		public int QueryCalendarsCount()
@@ -521,7 +521,8 @@ namespace GarviVo.Parsers.Information.Service
 				{
 					eventItems.Add("url", item.Url);
 				}
-				eventItems.Add("start date", item.TimeStarted);
+				// The shown times are local, so the device offset is taken off again to write UTC.
+				eventItems.Add("start date", item.TimeStarted.AddSeconds(-devicePod.DeviceInfo.TimeZoneOffsetFromUTC));
 				if (!string.IsNullOrEmpty(item.RecordEntityName))
 				{
 					eventItems.Add("com.apple.syncservices.RecordEntityName", item.RecordEntityName);
@@ -534,7 +535,7 @@ namespace GarviVo.Parsers.Information.Service
 				{
 					eventItems.Add("location", item.Location);
 				}
-				eventItems.Add("end date", item.TimeEnded);
+				eventItems.Add("end date", item.TimeEnded.AddSeconds(-devicePod.DeviceInfo.TimeZoneOffsetFromUTC));
 				// Only the first calendar and the first alarm owner are written back, even when
 				// more were read.
 				if (item.CalendarBelong.Count > 0)
@@ -949,7 +950,7 @@ namespace GarviVo.Parsers.Information.Service
 							}
 							if (obj3 == null)
 							{
-								break;
+								continue;
 							}
 							List<string> listKeys = new List<string>();
 							foreach (KeyValuePair<string, object> o2 in obj3)
@@ -963,7 +964,8 @@ namespace GarviVo.Parsers.Information.Service
 								{
 									Eventdics = (Dictionary<string, object>)obj3[it];
 								}
-								if (Eventdics == null)
+								// A record is attached only to the events its owner list names.
+								if (Eventdics == null || !(values.ContainsKey(ITEM_OWNER_KEY) && values[ITEM_OWNER_KEY] is List<object> owners && owners.Contains(it)))
 								{
 									continue;
 								}
