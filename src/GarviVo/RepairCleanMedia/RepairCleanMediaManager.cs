@@ -1044,8 +1044,8 @@ namespace GarviVo.RepairCleanMedia
                         CalculateCount += 1;
 
                         // A Syncdbid of 0 means the SQLite row has no CDB counterpart, so its own
-                        // DBID is used as the skip key. Rows with a Syncdbid already seen in the
-                        // CDB pass are skipped.
+                        // DBID is used as the skip key. Rows whose key was already seen in the
+                        // CDB pass or in an earlier group are skipped.
                         if (st.Syncdbid != 0)
                         {
                             if (SimilarMediaPids.Contains(st.Syncdbid))
@@ -1059,6 +1059,10 @@ namespace GarviVo.RepairCleanMedia
                         }
                         else 
                         {
+                            if (SimilarMediaPids.Contains(st.DBID))
+                            {
+                                continue;
+                            }
                             SimilarMediaPids.Add(st.DBID); 
                         }
 
@@ -1066,12 +1070,11 @@ namespace GarviVo.RepairCleanMedia
 
                         foreach (var sIem in sqliteTracks)
                         {
-                            // If either track is purchased, the title alone decides the match and
-                            // file path, album and artist are ignored. For example, a purchased
-                            // "Intro" matches every other "Intro" in the library.
+                            // If either track is purchased, title, album and artist decide the
+                            // match and the file path and media kind are ignored.
                             if (st.IsPurchased || sIem.IsPurchased)
                             {
-                                if (sIem.Title == st.Title && sIem.DBID != st.DBID)
+                                if (sIem.Title == st.Title && sIem.Album == st.Album && sIem.Artist == st.Artist && sIem.DBID != st.DBID)
                                 {
                                     similarTracks.Add(sIem);
                                 }
@@ -1143,10 +1146,9 @@ namespace GarviVo.RepairCleanMedia
 
                             foreach (var sItem in similarTracks)
                             {
-                                // The Syncdbid of each match is recorded so the outer loop skips
-                                // it later. A match whose Syncdbid is 0 adds 0, which does not
-                                // block other unlinked rows because those are keyed by DBID.
-                                SimilarMediaPids.Add(sItem.Syncdbid);
+                                // The key of each match is recorded so the outer loop skips it
+                                // later: its Syncdbid, or its DBID when the Syncdbid is 0.
+                                SimilarMediaPids.Add(sItem.Syncdbid != 0 ? sItem.Syncdbid : sItem.DBID);
 
                                 if (sItem.IsPurchased&&!iPod.DeviceInfo.Version.StartsWith("7"))
                                 {
@@ -1329,72 +1331,67 @@ namespace GarviVo.RepairCleanMedia
 
                 if (unfixeList != null && unfixeList.Count > 0)
                 {
-                    // Returns without saving if the CDB has no tracks, which also skips closing
-                    // the SQLite database opened above.
-                    if (iPod.Tracks == null || iPod.Tracks.Count == 0)
-                    {
-                        return;
-                    }
-
                     foreach (var u in unfixeList)
                     {
                         Track track = null;
 
                         try
                         {
-                            track = iPod.Tracks.FindByDBId(u.ItemPid);
+                            // The CDB is searched only when it has tracks; the SQLite and file
+                            // branches below still run without it.
+                            if (iPod.Tracks != null && iPod.Tracks.Count > 0)
+                            {
+                                track = iPod.Tracks.FindByDBId(u.ItemPid);
+                            }
                         }
                         catch (Exception ex)
                         {
                             LogMessager.WriteInfo("Find Track Exception:" + ex.Message);
                         }
 
-                        // Unfixable entries that are no longer in the CDB are skipped entirely, so
-                        // the SQLite and file branches below run only for tracks that were found.
-                        if (track != null)
+                        // Entries found in the CDB are removed there; entries only in SQLite or
+                        // only as a file go to the branches below.
+                        if (cdbTracks != null && track != null)
                         {
-                            if (cdbTracks != null && track != null)
+                            try
+                            {
+                                iPod.Tracks.Remove(track);
+                            }
+                            catch (Exception ex)
+                            {
+                                LogMessager.WriteInfo("Remove Track Exception:" + ex.Message);
+                            }
+
+                            CDBChanged = true;
+                        }
+                        else
+                        {
+                            // Removes the track from the media library.
+                            if (u.SqliteDBID != 0)//从媒体库中清除曲目
                             {
                                 try
                                 {
-                                    iPod.Tracks.Remove(track);
+                                    medialibParse.DeleteTrackByPid(u.SqliteDBID, u.FilePath);
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogMessager.WriteInfo("Remove Track Exception:" + ex.Message);
+                                    LogMessager.WriteInfo("Delete Track Exception:" + ex.Message);
                                 }
 
-                                CDBChanged = true;
+                                MediaDBChanged = true;
                             }
-                            else
+                            else//删除文件
                             {
-                                // Removes the track from the media library.
-                                if (u.SqliteDBID != 0)//从媒体库中清除曲目
+                                try
                                 {
-                                    try
+                                    if (iPod.FileSystem.FileExists(u.FilePath))
                                     {
-                                        medialibParse.DeleteTrackByPid(u.SqliteDBID, u.FilePath);
+                                        iPod.FileSystem.DeleteFile(u.FilePath);
                                     }
-                                    catch (Exception ex)
-                                    {
-                                        LogMessager.WriteInfo("Delete Track Exception:" + ex.Message);
-                                    }
-
-                                    MediaDBChanged = true;
                                 }
-                                else//删除文件
+                                catch (Exception ex)
                                 {
-                                    try
-                                    {
-                                        if (iPod.FileSystem.FileExists(u.FilePath))
-                                        {
-                                            iPod.FileSystem.DeleteFile(u.FilePath);
-                                        }
-                                    }
-                                    catch (Exception ex)
-                                    {
-                                        LogMessager.WriteInfo("UnfixeList Exception:" + ex.Message);
-                                    }
+                                    LogMessager.WriteInfo("UnfixeList Exception:" + ex.Message);
                                 }
                             }
                         }
@@ -2030,8 +2027,8 @@ namespace GarviVo.RepairCleanMedia
                             iPod.FileSystem.CopyFile(item.FilePath, cacheTrackMapping.CacheFilePath);
 
                             // The original file is deleted only after the copy is confirmed, so a
-                            // failed copy keeps the file where it was and no mapping is added for
-                            // it.
+                            // failed copy keeps the file and its entry where they were and no
+                            // mapping is added for it.
                             if (iPod.FileSystem.FileExists(cacheTrackMapping.CacheFilePath))
                             {
                                 cacheTrackMapping.CacheFileExsit = true;
@@ -2050,6 +2047,7 @@ namespace GarviVo.RepairCleanMedia
                             else
                             {
                                 cacheTrackMapping.CacheFileExsit = false;
+                                continue;
                             }
 
                             cacheTrackMapping.MediaType = item.MeidaType;
@@ -2264,9 +2262,9 @@ namespace GarviVo.RepairCleanMedia
                 {
                         var track = iPod.Tracks.FindByDBId(item.ItemPid);
 
-                        // Only cdbTracks is tested here. When it is loaded, every item goes to the
-                        // CDB Remove, including items whose lookup returned null.
-                        if (cdbTracks != null)
+                        // Items found in the loaded CDB go to the CDB Remove; the others are
+                        // deleted from SQLite or as files.
+                        if (cdbTracks != null && track != null)
                         {
                             iPod.Tracks.Remove(track);
                             CDBChanged = true;
@@ -2526,7 +2524,8 @@ namespace GarviVo.RepairCleanMedia
                         cacheTrackMapping.CacheFilePath = Path.Combine(DeviceCacheFolderPath, newfileName);
 
                         // Rename moves the file, so success is judged only by the parked copy
-                        // existing. No separate delete of the original follows.
+                        // existing. No separate delete of the original follows, and a failed
+                        // rename keeps the entry.
                         iPod.FileSystem.Rename(item.FilePath, cacheTrackMapping.CacheFilePath);
 
                         if (iPod.FileSystem.FileExists(cacheTrackMapping.CacheFilePath))
@@ -2538,6 +2537,7 @@ namespace GarviVo.RepairCleanMedia
                         else
                         {
                             cacheTrackMapping.CacheFileExsit = false;
+                            continue;
                         }
 
                         cacheTrackMapping.MediaType = item.MeidaType;
@@ -2787,9 +2787,8 @@ namespace GarviVo.RepairCleanMedia
         {
             if (iPod.DeviceInfo.IsAirSync && repairMedia != null)
             {
-                // This removes OnSyncFinishedEvent, not this handler, so this handler stays
-                // subscribed on the sync object.
-                repairMedia.SyncFinishedEvent -= new AirSyncRepair.SyncFinishedHandler(OnSyncFinishedEvent);
+                // This handler is removed, so a further finish signal does not rerun the re-add.
+                repairMedia.SyncFinishedEvent -= new AirSyncRepair.SyncFinishedHandler(OnRepairSyncFinishedEvent);
             }
 
             System.Threading.Thread.Sleep(200);

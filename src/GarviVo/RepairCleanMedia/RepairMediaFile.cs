@@ -80,14 +80,16 @@ namespace GarviVo.RepairCleanMedia
                 List<Track> CachaeTrackList = PrepareTrack();
                 if (!RepairCancel)
                 {
+                    bool saveFailed = false;
                     try
                     {
-                        // A SQLite failure while saving is ignored, and the rename pass still runs
-                        // for the prepared tracks.
+                        // A SQLite failure while saving lists every prepared track as failed,
+                        // and no file is renamed.
                         this.iPod.SaveChanges();
                     }
                     catch (SQLiteOperationException)
                     {
+                        saveFailed = true;
                     }
                     if (!this.RepairCancel)
                     {
@@ -101,9 +103,9 @@ namespace GarviVo.RepairCleanMedia
                         for (int i = 0; i < TotalCount; i++)
                         {
                             Track track = CachaeTrackList[i];
-                            // After a cancel, every remaining track is still listed as failed with
-                            // a cancel message, so the result counts add up to the total.
-                            if (!this.RepairCancel)
+                            // After a cancel or a failed save, every remaining track is still
+                            // listed as failed, so the result counts add up to the total.
+                            if (!this.RepairCancel && !saveFailed)
                             {
                                 this.CurrentItem = i + 1;
                                 extension = Path.GetExtension(track.FilePath);
@@ -145,7 +147,7 @@ namespace GarviVo.RepairCleanMedia
                                 extension = Path.GetExtension(track.FilePath);
                                 trackName = track.Title + extension;
                                 this.ResultList.MediaFaildCount += 1;
-                                this.ResultList.RecordReult(trackName, ResultTypeEnum.Failed, "MSG_REPAIR_CANCEL", null);
+                                this.ResultList.RecordReult(trackName, ResultTypeEnum.Failed, saveFailed ? "MSG_REPAIR_FAILED" : "MSG_REPAIR_CANCEL", null);
                             }
                         }
                     }
@@ -338,8 +340,9 @@ namespace GarviVo.RepairCleanMedia
                 catch
                 {
                     // If tag parsing fails, a parse without TagLib is tried, and after that a
-                    // blank track, so some track is always created for an existing file. The temp
-                    // copy is not deleted on this path.
+                    // blank track, so some track is always created for an existing file. As
+                    // above, the track points to the path on the device, and the temp copy of an
+                    // iOS device is deleted.
                     try
                     {
                         item.NewTrackItem = UtilTools.AnalyCreateTrack(newFilePath);
@@ -347,6 +350,15 @@ namespace GarviVo.RepairCleanMedia
                     catch
                     {
                         item.NewTrackItem = UtilTools.CreateBlankTrack(newFilePath);
+                    }
+                    item.NewTrackItem.FilePath = item.CacheFilePath;
+                    if (newFilePath != item.CacheFilePath)
+                    {
+                        try
+                        {
+                            File.Delete(newFilePath);
+                        }
+                        catch { }
                     }
                 }
             }
@@ -364,11 +376,11 @@ namespace GarviVo.RepairCleanMedia
                 // file is used only when that file is missing or the copy fails.
                 if (!string.IsNullOrEmpty(item.PurchasesArtworkPath) && iPod.FileSystem.FileExists(Path.Combine(iPod.FileSystem.DriveLetter, item.PurchasesArtworkPath)))
                 {
-                    // GetTempFileName creates an empty file, so this check passes even if the copy
-                    // fails, and the embedded-artwork fallback below is then never reached.
+                    // GetTempFileName creates an empty file, so the copy counts only when the file
+                    // is no longer empty; otherwise the embedded-artwork fallback below is used.
                     string newPath = Path.GetTempFileName();
                     iPod.FileSystem.CopyFileFromDevice(Path.Combine(iPod.DriveLetter, item.PurchasesArtworkPath), newPath);
-                    if (File.Exists(newPath))
+                    if (File.Exists(newPath) && new FileInfo(newPath).Length > 0)
                     {
                         item.NewTrackItem.ArtworkFile = newPath;
                     }
