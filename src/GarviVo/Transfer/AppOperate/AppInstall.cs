@@ -29,6 +29,7 @@ namespace GarviVo.Transfer.AppOperate
             this.TransType = MediaTrans.TransTypeEnum.Import;
             this.AppFileList = appfilelist;
             this.ArchiveType = archivetype;
+            timer.Elapsed += new ElapsedEventHandler(OnElapsed);
         }
 
         protected override bool BeforeProgress()
@@ -189,8 +190,9 @@ namespace GarviVo.Transfer.AppOperate
             }
             else if (CurrentStep == 3 || (ArchiveType == ArchiveTypeEnum.Tarball && CurrentStep == 1))
             {
-                // In the final step the percentage rises by 5 and is capped at 100.
-                if (CurrPercentComplete <= 100)
+                // In the final step the percentage rises by 5 and is capped at 100; the tick after
+                // it reached 100 stops the timer.
+                if (CurrPercentComplete < 100)
                 {
                     CurrPercentComplete += 5;
                     if (CurrPercentComplete > 100)

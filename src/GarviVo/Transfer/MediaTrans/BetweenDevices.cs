@@ -261,6 +261,9 @@ namespace GarviVo.Transfer.MediaTrans
                                             base.transTotalSize -= base.currentFileSize - base.currentFileCopidSize;
                                             LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex2.StackTrace, ex2.Message), LogMessager.LogMessageType.Error);
                                             base.OnProgressPopupEvent("MSG_COM_Transfer_Failed", ErrorLevelEnum.Remind, new object[] { FromFileName });
+                                            base.faildCount++;
+                                            this.ResultList.MediaFaildCount++;
+                                            this.ResultList.RecordReult(FromFileName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
                                         }
                                         continue;
                                     }
@@ -337,8 +340,9 @@ namespace GarviVo.Transfer.MediaTrans
                     }
                 }
             }
-            else
+            else if ((base.pod == null) || base.pod.DeviceInfo.IsAirSync)
             {
+                // A non-air-sync target reports once, at the end of this method.
                 base.OnFileProgressCompleteEvent("MSG_COM_Transfer_Result", false, new object[] { base.successCount.ToString(), base.exsitCount.ToString(), base.faildCount.ToString(), ((base.TotalItem - base.successCount) - base.exsitCount - base.ignoreCount).ToString(), base.ignoreCount.ToString() });
             }
             // This removes the cancel handlers under the same conditions that added them in
@@ -414,9 +418,9 @@ namespace GarviVo.Transfer.MediaTrans
                     {
                         continue;
                     }
-                    // The loop starts at i, so the item that triggered the stop is recorded again
-                    // together with the rest.
-                    for (int j = i; j < iCount; j++)
+                    // The item that triggered the stop was already recorded, so the loop starts
+                    // after it.
+                    for (int j = i + 1; j < iCount; j++)
                     {
                         base.ignoreCount++;
                         item = this.TransData[j];
@@ -497,10 +501,9 @@ namespace GarviVo.Transfer.MediaTrans
             }
             catch (OutOfDiskSpaceException ex)
             {
-                // Every item from CurrentIndex to the end counts as failed. For example, 20 items
-                // with the stop at index 15 add 5.
-                this.faildCount += TotalCount - CurrentIndex;
-                this.ResultList.MediaFaildCount += this.faildCount;
+                // Only this item counts as failed; the caller records the later items as ignored.
+                this.faildCount++;
+                this.ResultList.MediaFaildCount += 1;
                 this.ResultList.RecordReult(item.Title + extenedName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Device_OutofSpace", null);
                 base.transTotalSize -= base.currentFileSize;
                 base.OnProgressPopupEvent(ex.MessageId, ErrorLevelEnum.Error, ex.MsgParas);

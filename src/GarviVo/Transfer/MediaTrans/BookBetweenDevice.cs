@@ -77,9 +77,8 @@ namespace GarviVo.Transfer.MediaTrans
                         successCount = 0;
                         foreach (Track track in tmpTrackList)
                         {
-                            // This takes the extension of the title, not the title itself, as the
-                            // key for ChangeItemStatus.
-                            strFileName = System.IO.Path.GetExtension(track.Title);
+                            // The title is the key the results were recorded under.
+                            strFileName = track.Title;
                             ResultList.ChangeItemStatus(strFileName, CommonEnum.ResultTypeEnum.Failed, "MSG_TranResult_Cancelled");
                         }
                         threadBreak = true;
@@ -142,6 +141,9 @@ namespace GarviVo.Transfer.MediaTrans
                                     transTotalSize -= currentFileSize - currentFileCopidSize;
                                     ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
                                     OnProgressPopupEvent("MSG_COM_Transfer_Failed", CommonEnum.ErrorLevelEnum.Remind, strFileName);
+                                    faildCount++;
+                                    ResultList.MediaFaildCount += 1;
+                                    ResultList.RecordReult(strFileName, CommonEnum.ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr");
                                 }
 							}
 							else
@@ -319,7 +321,9 @@ namespace GarviVo.Transfer.MediaTrans
                         if (!CreateTrack(ref TotalAnalyzeCount , ref SuccessAnlyCount, ref tmpTrackList,i, item, ref IsOutofSpace, out track))
                         {
                             //整理剩余删除项
-                            for (int j = i; j < TotalAnalyzeCount; j++)
+                            // The item that stopped the batch was already recorded, so the loop
+                            // starts after it.
+                            for (int j = i + 1; j < TotalAnalyzeCount; j++)
                             {
                                 ignoreCount++;
                                 item = TransData[j];
@@ -347,7 +351,7 @@ namespace GarviVo.Transfer.MediaTrans
                     ignoreCount++;
                     trackTitle = item.Title;
                     ResultList.MediaIgnoreCount += 1;
-                    ResultList.RecordReult(trackTitle, CommonEnum.ResultTypeEnum.Failed, "MSG_TranResult_Cancelled");
+                    ResultList.RecordReult(trackTitle, CommonEnum.ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled");
                 }
 			}
             return tmpTrackList;
@@ -371,11 +375,10 @@ namespace GarviVo.Transfer.MediaTrans
             }
             catch (Exceptions.OutOfDiskSpaceException ex)
             {
-                // Counts this item and every remaining one as failed, because the batch stops
-                // here.
-                faildCount += TotalCount - CurrentIndex;
-                // Adds the cumulative faildCount, not only this batch's share.
-                ResultList.MediaFaildCount += faildCount;
+                // Counts only this item as failed; the caller records the remaining ones as
+                // ignored, because the batch stops here.
+                faildCount++;
+                ResultList.MediaFaildCount += 1;
                 ResultList.RecordReult(item.Title, CommonEnum.ResultTypeEnum.Error, "MSG_TranResult_Failed_Device_OutofSpace");
                 transTotalSize -= currentFileSize;
 

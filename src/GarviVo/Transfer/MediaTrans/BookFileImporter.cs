@@ -64,12 +64,11 @@ namespace GarviVo.Transfer.MediaTrans
         {
             if (!threadBreak)
             {
-                List<string> EpubBookPath = null;
-                List<string> PdfBookPath = null;
+                List<string> EpubBookPath = new List<string>();
+                List<string> PdfBookPath = new List<string>();
                 string OperatedBook = "";
                 // BooksArray.Length is read before the null check below, so a null array fails
-                // here. An empty array leaves EpubBookPath and PdfBookPath null, and the Count()
-                // calls at the next check then throw.
+                // here. An empty array leaves EpubBookPath and PdfBookPath empty.
                 TotalItem = BooksArray.Length;
                 if ((BooksArray != null)&&(BooksArray.Length>0))
                 {
@@ -281,7 +280,7 @@ namespace GarviVo.Transfer.MediaTrans
                                         // PDF loop records any remaining PDFs as ignored because
                                         // IsOutOfSpace is set.
                                         faildCount += TotalItem - CurrentItem;
-                                        this.ResultList.MediaFaildCount += faildCount;
+                                        this.ResultList.MediaFaildCount += TotalItem - CurrentItem;
                                         this.ResultList.RecordReult(epubBook.BooksName, ResultTypeEnum.Error,
                                             "MSG_TranResult_Failed_Device_OutofSpace");
                                         // Takes this file's size back out of the planned transfer
@@ -417,7 +416,7 @@ namespace GarviVo.Transfer.MediaTrans
                                 catch (OutOfDiskSpaceException ex)
                                 {
                                     faildCount += TotalItem - CurrentItem;
-                                    this.ResultList.MediaFaildCount += faildCount;
+                                    this.ResultList.MediaFaildCount += TotalItem - CurrentItem;
                                     // PDF results are recorded under the generated device name,
                                     // while EPUB results use the source file name.
                                     this.ResultList.RecordReult(bookName, ResultTypeEnum.Error,
@@ -522,13 +521,21 @@ namespace GarviVo.Transfer.MediaTrans
                                 {
                                     pod.FileSystem.CreateDirectory(iBook.iBookFilePath);
                                 }
-                                CopyiBookToDevices(iBook.iBoolLocalPath, iBook.iBookFilePath);
-                                //完成
-                                successCount++;
-                                this.OnTrackFileIsExistEvent(true, iBook.TrackId);
+                                bool isCopied = CopyiBookToDevices(iBook.iBoolLocalPath, iBook.iBookFilePath);
                                 iBookFileName = Path.GetFileName(iBook.iBoolLocalPath);
                                 if (!iBookFileName.Contains(".epub"))
                                     iBookFileName += ".epub";
+                                // A book with a file that failed to copy counts as failed.
+                                if (!isCopied)
+                                {
+                                    faildCount++;
+                                    ResultList.MediaFaildCount += 1;
+                                    this.ResultList.RecordReult(iBookFileName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr");
+                                    break;
+                                }
+                                //完成
+                                successCount++;
+                                this.OnTrackFileIsExistEvent(true, iBook.TrackId);
                                 ResultList.MediaSuccessCount += 1;
 
                                 this.ResultList.RecordReult(iBookFileName, ResultTypeEnum.Success, "MSG_TranResult_Success");
@@ -598,10 +605,11 @@ namespace GarviVo.Transfer.MediaTrans
         /// <summary>
         /// Copies a folder tree onto the device, files first and then subfolders recursively. A
         /// file that fails is reported and skipped. A subfolder that can't be created is skipped
-        /// along with everything inside it.
+        /// along with everything inside it. Returns false when anything was skipped.
         /// </summary>
-        private void CopyiBookToDevices(string iBookLocalPath,string DvicePath)
+        private bool CopyiBookToDevices(string iBookLocalPath,string DvicePath)
         {
+                bool isSuccess = true;
 
                 FileInfo[] fileInfos = null;
                 DirectoryInfo[] directoryInfos = null;
@@ -624,6 +632,7 @@ namespace GarviVo.Transfer.MediaTrans
                         {
                             transTotalSize -= (currentFileSize - currentFileCopidSize);
                             OnProgressTextBoxEvent("MSG_COM_Transfer_Failed", item.Name);
+                            isSuccess = false;
                         }
                     }
                 }
@@ -645,13 +654,15 @@ namespace GarviVo.Transfer.MediaTrans
                         catch
                         {
                             IsCreateSuccess = false;
+                            isSuccess = false;
                         }
-                        if (IsCreateSuccess)
+                        if (IsCreateSuccess && !CopyiBookToDevices(item.FullName, path))
                         {
-                            CopyiBookToDevices(item.FullName, path);
+                            isSuccess = false;
                         }
                     }
                 }
+                return isSuccess;
         }
 
         /// <summary>

@@ -66,8 +66,8 @@ namespace GarviVo.Transfer.MediaTrans
 
                 if (CheckShareExporterInfo())
                 {
-                    // Sync is started before the library is loaded; on later failures this method
-                    // returns false without ending it.
+                    // Sync is started before the library is loaded; if iTunes is not open it is
+                    // ended again before this method returns false.
                     pod.StartSync();
 
                     base.OnProgressTextBoxEvent("MSG_ItunesLib_Accessing_Library");
@@ -75,16 +75,16 @@ namespace GarviVo.Transfer.MediaTrans
                     //读取配置文件，加载itunes
                     iTuneslib = LoadiTunesLib(false);
 
-                    pod.FileSystem.FileCopyProgress += new FileCopyProgressHandler(OnFileCopyProgress);
-                    pod.FileSystem.SyncCancelled += new EventHandler(OnSyncCancelled);
-
-                    // The copy handlers are attached before this check, so they stay attached if
-                    // iTunes is not open.
+                    // The copy handlers are attached only after this check, so none stay attached
+                    // if iTunes is not open.
                     if (itunesApp == null || iTuneslib == null)
                     {
                         base.OnProgressTextBoxEvent("MSG_ItunesLib_Wait_For_Opening");
+                        pod.EndSync();
                         return false;
                     }
+                    pod.FileSystem.FileCopyProgress += new FileCopyProgressHandler(OnFileCopyProgress);
+                    pod.FileSystem.SyncCancelled += new EventHandler(OnSyncCancelled);
                     itunesApp.ProssgerMessageEvent += new iTunesAppClass.ProssgerMessageHandler(OnProssgerMessageEvent);
                     itunesApp.CopyFilePrssagerEvent += new iTunesAppClass.CopyFileProssgerHandler(OnCopyFilePrssagerEvent);
                     itunesApp.FinshEvent += new iTunesAppClass.FinshHandler(OnFinshEvent);
@@ -132,6 +132,12 @@ namespace GarviVo.Transfer.MediaTrans
                                 LocalSaveFolderPath = iTunesAppClass.GetiTunesMusicFolder();
 
                             }
+                            else
+                            {
+                                // The library exists but its music folder is unknown, so the
+                                // folder that holds the library is used.
+                                LocalSaveFolderPath = UtilTool.ReadiTunesMuiscFolder();
+                            }
                         }
                     }
                     TotalItem = ExportTrack.Count();
@@ -167,6 +173,7 @@ namespace GarviVo.Transfer.MediaTrans
                                 {
 
                                     //导出书籍
+                                    int queuedCount = UnitFilePath.Count();
                                     isGetFilePath = ExporterBooks(driveRoot, item);
 
                                     //主要是提示进度
@@ -193,8 +200,13 @@ namespace GarviVo.Transfer.MediaTrans
                                         fileName = item.Title;
                                     }
 
-                                    ResultList.MediaSuccessCount++;
-                                    ResultList.RecordReult(fileName, ResultTypeEnum.Success, "MSG_TranResult_Success");
+                                    // Only a book queued for the import is recorded as a success;
+                                    // ExporterBooks records the others.
+                                    if (UnitFilePath.Count() > queuedCount)
+                                    {
+                                        ResultList.MediaSuccessCount++;
+                                        ResultList.RecordReult(fileName, ResultTypeEnum.Success, "MSG_TranResult_Success");
+                                    }
 
                                     //导入iTunes
                                     if (UnitFilePath.Count() >= 10)
@@ -506,16 +518,11 @@ namespace GarviVo.Transfer.MediaTrans
                                     //磁盘剩余空间不足
                                     base.OnProgressPopupEvent("MSG_TranResult_Failed_Driver_OutofSpace", ErrorLevelEnum.Error, driveRoot.Name);
 
-                                    // Running out of space ends the run in practice: every item
-                                    // not yet processed is counted as failed at once. For example,
-                                    // with 20 items and a failure on the 5th, 15 more failures are
-                                    // added.
-                                    faildCount += TotalItem - CurrentItem;
-
-                                    // The running total, not just this item, is added to the
-                                    // result count, so a second out-of-space event adds earlier
-                                    // failures again.
-                                    ResultList.MediaFaildCount += faildCount;
+                                    // Running out of space ends the run in practice: this item
+                                    // counts as failed, and the caller records every item not yet
+                                    // processed as ignored.
+                                    faildCount++;
+                                    ResultList.MediaFaildCount++;
                                     ResultList.RecordReult(bookItem.Title + ".epub", ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", driveRoot.Name);
                                     //已筛选过，不需要再检测notracks
                                     return false;
@@ -526,7 +533,7 @@ namespace GarviVo.Transfer.MediaTrans
                         {
                             iPodFileName = Path.Combine(pod.DriveLetter, bookItem.FilePath);
                             // Index must be above zero, so a path with no dot or one starting with
-                            // a dot is skipped silently and still reported as a success.
+                            // a dot is skipped and recorded as failed.
                             int Index = bookItem.FilePath.LastIndexOf(".");
                             if (Index > 0)
                             {
@@ -552,13 +559,19 @@ namespace GarviVo.Transfer.MediaTrans
                                     //磁盘剩余空间不足
                                     base.OnProgressPopupEvent("MSG_COM_System_Out_Of_Space", ErrorLevelEnum.Error, driveRoot.Name);
 
-                                    faildCount += TotalItem - CurrentItem;
+                                    faildCount++;
 
-                                    ResultList.MediaFaildCount += faildCount;
+                                    ResultList.MediaFaildCount++;
                                     ResultList.RecordReult(bookItem.Title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Device_OutofSpace");
                                     //已筛选过，不需要再检测nomedia
                                     return false;
                                 }
+                            }
+                            else
+                            {
+                                faildCount++;
+                                ResultList.MediaFaildCount++;
+                                ResultList.RecordReult(bookItem.Title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr");
                             }
                         }
                     }
@@ -568,7 +581,7 @@ namespace GarviVo.Transfer.MediaTrans
                     //磁盘剩余空间不足
                     base.OnProgressPopupEvent("MSG_TranResult_Failed_Driver_OutofSpace", ErrorLevelEnum.Error, driveRoot.Name);
 
-                    faildCount += TotalItem - CurrentItem;
+                    faildCount++;
                     string extension = Path.GetExtension(bookItem.FilePath);
                     string fileName = "";
                     if (!string.IsNullOrEmpty(extension))
@@ -587,7 +600,7 @@ namespace GarviVo.Transfer.MediaTrans
                         fileName = bookItem.Title;
                     }
 
-                    ResultList.MediaFaildCount += faildCount;
+                    ResultList.MediaFaildCount++;
                     ResultList.RecordReult(fileName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", driveRoot.Name);
                     //已筛选过，不需要再检测noTracks
                     return false;
@@ -614,9 +627,8 @@ namespace GarviVo.Transfer.MediaTrans
                     }
                 }
 
-                // faildCount is unchanged by an existing title, so this adds the current total
-                // again.
-                ResultList.MediaFaildCount += faildCount;
+                exsitCount++;
+                ResultList.MediaExsitCount++;
                 // Skipped bytes still count towards copied bytes so overall progress reaches its
                 // total.
                 CopidByte += bookItem.FileSize.ByteCount;

@@ -189,8 +189,8 @@ namespace GarviVo.Transfer.MediaTrans
             this.TransType = TransTypeEnum.Export;
             this.PlaylistId = playlistId;
             this.LocalSaveFolderPath = localSaveFolderPath;
-            // In the shown code PrepareData has no branch for SinglePlaylist. TrackList stays null
-            // here, so DoProgress copies nothing.
+            // PrepareData reads the playlist's tracks for SinglePlaylist as for Tracks with a
+            // PlaylistId.
             this.exportTypeEnum = ExportTypeEnum.SinglePlaylist;
         }
 
@@ -235,18 +235,17 @@ namespace GarviVo.Transfer.MediaTrans
                     OnProgressTextBoxEvent("MSG_ItunesLib_Accessing_Library");
                     iTuneslib = LoadiTunesLib(false);
 
-                    // The copy handlers are attached before the null check below, so they stay
-                    // attached when that check returns false.
-                    pod.FileSystem.FileCopyProgress += new IPodDevice.FileSystems.FileCopyProgressHandler(OnFileCopyProgress);
-                    pod.FileSystem.SyncCancelled += new EventHandler(OnSyncCancelled);
-
                     // Both objects are needed: the library is used for duplicate checks, and the
-                    // application for the imports.
+                    // application for the imports. Without them the sync is ended again, and the
+                    // copy handlers are attached only after this check.
                     if (itunesApp == null || iTuneslib == null)
                     {
                         OnProgressTextBoxEvent("MSG_ItunesLib_Wait_For_Opening");
+                        pod.EndSync();
                         return false;
                     }
+                    pod.FileSystem.FileCopyProgress += new IPodDevice.FileSystems.FileCopyProgressHandler(OnFileCopyProgress);
+                    pod.FileSystem.SyncCancelled += new EventHandler(OnSyncCancelled);
 
                     // These handlers are removed again in RemoveEvent, which OnFinshEvent calls.
                     itunesApp.ProssgerMessageEvent += new iTunesAnalyze.LibraryWriteData.iTunesAppClass.ProssgerMessageHandler(OnProssgerMessageEvent);
@@ -609,11 +608,11 @@ namespace GarviVo.Transfer.MediaTrans
                         }
                     }
                     // A track found in several chosen playlists is copied only once. Distinct uses
-                    // Track's own equality.
-                    TrackList = TrackList.Distinct().ToList();
+                    // Track's own equality. With no exportable track the list stays null.
+                    TrackList = TrackList?.Distinct().ToList();
                 }
             }
-            else if (exportTypeEnum == ExportTypeEnum.Tracks)
+            else if (exportTypeEnum == ExportTypeEnum.Tracks || exportTypeEnum == ExportTypeEnum.SinglePlaylist)
             {
                 bool IsSystemPlaylist = false;
                 // In Tracks mode with PlaylistId 0, the list given to the constructor is used
@@ -804,7 +803,7 @@ namespace GarviVo.Transfer.MediaTrans
                             Directory.CreateDirectory(destinationDirectory);
                         }
                         FilePath = Path.Combine(destinationDirectory, subfoldername);
-                        // Paths longer than 255 characters get a separate branch.
+                        // Paths longer than 255 characters go to the Unknown folder instead.
                         if (FilePath.Length > 255)
                         {
                             destinationDirectory = Path.Combine(ExportLocalPath, "Unknown");
@@ -812,7 +811,7 @@ namespace GarviVo.Transfer.MediaTrans
                             {
                                 Directory.CreateDirectory(destinationDirectory);
                             }
-                            FilePath = Path.Combine(FilePath, subfoldername.Trim());
+                            FilePath = Path.Combine(destinationDirectory, subfoldername.Trim());
                         }
 
                         ImportFileDiscrible copy = new ImportFileDiscrible();
