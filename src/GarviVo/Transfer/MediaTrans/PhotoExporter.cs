@@ -105,7 +105,10 @@ namespace GarviVo.Transfer.MediaTrans
                         {
                             CurrentItem++;
 
-                            curretFileName = new FileInfo(item.Value.ToString()).Name;
+                            // The name is resolved again right before copying, so two photos queued
+                            // under the same name do not overwrite each other.
+                            string destFilePath = CommonTools.GetAvailablePath(item.Value.ToString());
+                            curretFileName = new FileInfo(destFilePath).Name;
                             this.OnFileProgressMessageEvent("MSG_COM_Copying_File", curretFileName);
                             this.OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", CurrentItem, TotalItem);
 
@@ -113,7 +116,7 @@ namespace GarviVo.Transfer.MediaTrans
                             // as a success.
                             if (pod.FileSystem.FileExists(item.Key.ToString()))
                             {
-                                pod.FileSystem.CopyFileFromDevice(item.Key.ToString(), item.Value.ToString());
+                                pod.FileSystem.CopyFileFromDevice(item.Key.ToString(), destFilePath);
                             }
 
                             successCount++;
@@ -167,11 +170,12 @@ namespace GarviVo.Transfer.MediaTrans
             this.OnProgressTextBoxEvent("MSG_COM_Copying_files");
 
             int currentExportCount = 0;
+            long queuedSize = 0;
             foreach (PhotoInfo photoInfo in ExportPhoto)
             {
-                // Free space is re-read per photo, but queued photos are not copied yet, so it
-                // does not shrink as the list grows.
-                driverAvailableFreeSpace = di.AvailableFreeSpace;
+                // Free space is re-read per photo. Queued photos are not copied yet, so their
+                // sizes are taken off.
+                driverAvailableFreeSpace = di.AvailableFreeSpace - queuedSize;
                 if (driverAvailableFreeSpace > photoInfo.PhotoSize)
                 {
                     if (threadBreak)
@@ -209,6 +213,7 @@ namespace GarviVo.Transfer.MediaTrans
                             newFilePath = CommonTools.GetAvailablePath(Path.Combine(destination, standardFileName));
 
                             CopyFileDic.Add(Path.Combine(pod.FileSystem.DriveLetter, photoInfo.Path), newFilePath);  //加入到拷贝列表
+                            queuedSize += photoInfo.PhotoSize;
                    
                             currentExportCount++;
                         }

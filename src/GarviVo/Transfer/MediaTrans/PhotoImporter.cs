@@ -157,7 +157,6 @@ namespace GarviVo.Transfer.MediaTrans
             if (pod != null)
             {
                 bool rt = CheckShareImporterInfo();
-                rt = true;
                 if (rt)
                 {
                     this.pod.StartSync();

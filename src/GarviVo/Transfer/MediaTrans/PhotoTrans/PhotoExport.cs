@@ -247,6 +247,8 @@ namespace GarviVo.Transfer.MediaTrans.PhotoTrans
         /// </summary>
         private void CommonExportPhoto(List<Photo> ExportPhotoList,string ExportAlbumName,string photosExportPath)
         {
+            int groupStartSuccessCount = this.successCount;
+            int groupStartFaildCount = this.faildCount;
             string exportFileName;
             double tempProgress;
             foreach (Photo photo in ExportPhotoList)
@@ -285,8 +287,9 @@ namespace GarviVo.Transfer.MediaTrans.PhotoTrans
                     }
                 }
                 // The destination is named after the device file name, not the title shown in the
-                // progress message.
-                string temp = photo.Filename;
+                // progress message; a photo found through the artwork lookup has no file name, so
+                // the name of the file found is used.
+                string temp = string.IsNullOrEmpty(photo.Filename) ? System.IO.Path.GetFileName(filename) : photo.Filename;
                 exportpath = System.IO.Path.Combine(photosExportPath, temp);
                 if (!string.IsNullOrEmpty(filename))
                 {
@@ -294,12 +297,12 @@ namespace GarviVo.Transfer.MediaTrans.PhotoTrans
                     {
                         try
                         {
-                            // An existing file of the same name gets a numbered name instead of
-                            // being overwritten, for example IMG_1.JPG becomes IMG_1(1).JPG.
+                            // An existing file of the same name gets the next free name instead of
+                            // being overwritten.
                             if (File.Exists(exportpath))
                             {
-                                temp = RenameFileName(photo.Filename,photo.Title);
-                                exportpath = System.IO.Path.Combine(photosExportPath, temp);
+                                exportpath = ToolsHelper.Tool.CommonTools.GetAvailablePath(exportpath);
+                                temp = System.IO.Path.GetFileName(exportpath);
                             }
                             // Device file names are not trusted to stay inside the album folder,
                             // so a name that resolves outside it counts as a failure.
@@ -356,9 +359,9 @@ namespace GarviVo.Transfer.MediaTrans.PhotoTrans
                 // item.
                 Thread.Sleep(500);
             }
-            // The success count is cumulative across calls, so this value depends on how many
-            // photos earlier groups exported.
-            this.ignoreCount = ExportPhotoList.Count - this.successCount;
+            // The counts are cumulative across calls, so this group's photos that were neither
+            // exported nor failed are added to the skipped count.
+            this.ignoreCount += ExportPhotoList.Count - (this.successCount - groupStartSuccessCount) - (this.faildCount - groupStartFaildCount);
             this.ResultList.MediaIgnoreCount = this.ignoreCount;
         }
         /// <summary>

@@ -49,11 +49,11 @@ namespace GarviVo.Transfer.MediaTrans.PhotoTrans
         {
             base.OnFileProgressMessageEvent("MSG_COM_Sync_ReadDataBase", null);
 
-            // Always sets localDBFile to a temp path, so the empty check below only fails if that
-            // path is empty; a missing device database is not detected here.
+            // Always sets localDBFile to a temp path; the file exists only when the device
+            // database was copied.
             GetPhotoSqliteDB();
 
-            if (string.IsNullOrEmpty(localDBFile))
+            if (string.IsNullOrEmpty(localDBFile) || !File.Exists(localDBFile))
             {
                 return false;
             }
@@ -105,11 +105,17 @@ namespace GarviVo.Transfer.MediaTrans.PhotoTrans
 
                 _ipod.FileSystem.CopyFileToDevice(this.localDBFile, podDBPath + podDBFile);
 
-                // Uploads the local -wal and -shm files unchanged; these paths are set even when
-                // the device had no such file to download.
-                _ipod.FileSystem.CopyFileToDevice(this.podDBwal, podDBPath + podDBWalFile);
+                // Uploads the local -wal and -shm files unchanged, but only those that exist:
+                // the device may have had none, and closing the connection may have removed them.
+                if (File.Exists(this.podDBwal))
+                {
+                    _ipod.FileSystem.CopyFileToDevice(this.podDBwal, podDBPath + podDBWalFile);
+                }
 
-                _ipod.FileSystem.CopyFileToDevice(this.podDBShm, podDBPath + podDBShmFile);
+                if (File.Exists(this.podDBShm))
+                {
+                    _ipod.FileSystem.CopyFileToDevice(this.podDBShm, podDBPath + podDBShmFile);
+                }
 
                 base.OnFileProgressMessageEvent("MSG_COM_Update_Completed", null);
 
