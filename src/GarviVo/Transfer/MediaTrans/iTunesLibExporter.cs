@@ -383,7 +383,7 @@ namespace GarviVo.Transfer.MediaTrans
                                 // When space runs out, every copy not yet started is counted as
                                 // failed. Example: TotalItem 50 and CurrentItem 20 add 30.
                                 faildCount += TotalItem - CurrentItem;
-                                ResultList.MediaFaildCount += faildCount;
+                                ResultList.MediaFaildCount += TotalItem - CurrentItem;
                                 ResultList.RecordReult(item.TrackName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", driveinfo.Name);
                                 ToolsHelper.SysLog.LogMessager.WriteDebug("Drive OutofSpace");
                                 break;
