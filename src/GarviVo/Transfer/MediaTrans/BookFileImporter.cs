@@ -522,23 +522,25 @@ namespace GarviVo.Transfer.MediaTrans
                                     pod.FileSystem.CreateDirectory(iBook.iBookFilePath);
                                 }
                                 bool isCopied = CopyiBookToDevices(iBook.iBoolLocalPath, iBook.iBookFilePath);
+                                //完成
+                                // successCount feeds the stored import number, so it counts every
+                                // book; one with a file that failed to copy is recorded as failed.
+                                successCount++;
                                 iBookFileName = Path.GetFileName(iBook.iBoolLocalPath);
                                 if (!iBookFileName.Contains(".epub"))
                                     iBookFileName += ".epub";
-                                // A book with a file that failed to copy counts as failed.
-                                if (!isCopied)
+                                if (isCopied)
                                 {
-                                    faildCount++;
+                                    this.OnTrackFileIsExistEvent(true, iBook.TrackId);
+                                    ResultList.MediaSuccessCount += 1;
+
+                                    this.ResultList.RecordReult(iBookFileName, ResultTypeEnum.Success, "MSG_TranResult_Success");
+                                }
+                                else
+                                {
                                     ResultList.MediaFaildCount += 1;
                                     this.ResultList.RecordReult(iBookFileName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr");
-                                    break;
                                 }
-                                //完成
-                                successCount++;
-                                this.OnTrackFileIsExistEvent(true, iBook.TrackId);
-                                ResultList.MediaSuccessCount += 1;
-
-                                this.ResultList.RecordReult(iBookFileName, ResultTypeEnum.Success, "MSG_TranResult_Success");
                                 try
                                 {
                                     // Removes the temporary extraction folder. A failed delete is

@@ -569,7 +569,6 @@ namespace GarviVo.Transfer.MediaTrans
                             }
                             else
                             {
-                                faildCount++;
                                 ResultList.MediaFaildCount++;
                                 ResultList.RecordReult(bookItem.Title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr");
                             }
