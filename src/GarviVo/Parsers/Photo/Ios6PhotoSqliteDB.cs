@@ -898,11 +898,7 @@ namespace GarviVo.Parsers.Photo
             }
             for (int i = 0; i < src.Length; i++)
             {
-                string v = src[i].ToString("x2");
-                if (v != "0")
-                {
-                    stringBuilder.Append(v);
-                }
+                stringBuilder.Append(src[i].ToString("x2"));
             }
             return stringBuilder.ToString();
         }

@@ -1040,12 +1040,7 @@ namespace GarviVo.Parsers.Photo
             }
             for (int i = 0; i < src.Length; i++)
             {
-                string v = src[i].ToString("x2");
-                if (v != "0")
-                {
-                    sb.Append(v);
-                }
-
+                sb.Append(src[i].ToString("x2"));
             }
             return sb.ToString();
         }

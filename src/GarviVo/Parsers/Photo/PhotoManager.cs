@@ -130,7 +130,6 @@ namespace GarviVo.Parsers.Photo
                         command.CommandText = "select ZAVALANCHEUUID,ZDATECREATED from ZGENERICASSET where (ZAVALANCHEPICKTYPE=20 OR ZAVALANCHEPICKTYPE=2) AND ZTRASHEDDATE IS NULL";
                         using (SQLiteDataReader reader = command.ExecuteReader())
                         {
-                            int j = 1;
                             int photoBurstskind = -4;
                             while (reader.Read())
                             {

@@ -451,33 +451,5 @@ namespace GarviVo.Transfer.MediaTrans.PhotoTrans
             return string.Equals(full, root, StringComparison.OrdinalIgnoreCase)
                 || full.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
-
-        private string RenameFileName(string Filename,string PhotoTitle)
-        {
-            string exportPhotoTitle = "";
-            if (!string.IsNullOrEmpty(Filename))
-            {
-                // Only the part before the first dot and the part after it are used, so a name
-                // with several dots loses its later segments.
-                string[] exportPhotoTitleTemp = Filename.Split(new char[] { '.' });//根据照片名称判断是否有重命名的情况
-                if (exportPhotoTitleTemp != null && exportPhotoTitleTemp.Length > 0)
-                {
-                    string Temp = exportPhotoTitleTemp[0].Replace(PhotoTitle, "").Replace("(", "").Replace(")", "");
-                    if (!string.IsNullOrEmpty(Temp))
-                    {
-                        // A name already ending in a number such as "(2)" gets the next number;
-                        // non-numeric text left over makes Convert throw, which counts as a failed
-                        // copy.
-                        int num = Convert.ToInt32(Temp) + 1;
-                        exportPhotoTitle = exportPhotoTitleTemp[0] + "(" + num + ")." + exportPhotoTitleTemp[1];
-                    }
-                    else
-                    {
-                        exportPhotoTitle = exportPhotoTitleTemp[0] + "(" + 1 + ")." + exportPhotoTitleTemp[1];
-                    }
-                }
-            }
-            return exportPhotoTitle;
-        }
     }
 }
