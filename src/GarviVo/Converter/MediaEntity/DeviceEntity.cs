@@ -101,12 +101,12 @@ namespace GarviVo.Converter.MediaEntity
         /// <summary>
         /// 设备显示比例 width:height & width:high
         /// </summary>
-        private void Init(IPodFamily IPodFamilyType)
+        private void Init(IPodFamily iPodFamily)
         {
             // The first switch sets only the home-screen icon counts and LatestVersion; any model
             // it does not list keeps 0 and null for them. It has no return, so control always
             // falls through to the second switch, which sets the media limits.
-            switch (IPodFamilyType)
+            switch (iPodFamily)
             {
                 case IPodFamily.iPod_Touch_1:
                     this._deviceScreenAppCount = 16;
@@ -306,7 +306,7 @@ namespace GarviVo.Converter.MediaEntity
             // each listed model gets a complete, self-consistent profile. A model with no case
             // here keeps the defaults: false, 0, 0L and MediaFormatEnum's default value. Those
             // defaults are indistinguishable from an audio-only player that supports nothing.
-            switch (IPodFamilyType)
+            switch (iPodFamily)
             {
                 // These are audio-only models: all video fields are zeroed, and MP3 is allowed but
                 // AAC is not. The bitrate limits are in bits per second, so 320000 means 320 kbps.

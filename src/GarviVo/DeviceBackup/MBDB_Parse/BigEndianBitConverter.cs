@@ -9,70 +9,45 @@ namespace GarviVo.DeviceBackup.MBDB_Parse
     {
         public static byte[] Int16ToBytes(Int16 value)
         {
-            byte[] result = null;
             if (BitConverter.IsLittleEndian)
             {
                 // GetBytes is little-endian on this host, so the bytes are reversed to put the
                 // most significant byte first. For example, 0x0102 gives {0x01, 0x02}.
-                result = BigEndianBitConverter.ReverseBytes(BitConverter.GetBytes(value), 0, 2);
+                return ReverseBytes(BitConverter.GetBytes(value), 0, 2);
             }
-            else
-            {
-                result = BitConverter.GetBytes(value);
-            }
-            return result;
+            return BitConverter.GetBytes(value);
         }
         public static byte[] UInt16ToBytes(UInt16 value)
         {
-            byte[] result = null;
             if (BitConverter.IsLittleEndian)
             {
-                result = BigEndianBitConverter.ReverseBytes(BitConverter.GetBytes(value), 0, 2);
+                return ReverseBytes(BitConverter.GetBytes(value), 0, 2);
             }
-            else
-            {
-                result = BitConverter.GetBytes(value);
-            }
-            return result;
+            return BitConverter.GetBytes(value);
         }
         public static byte[] Int32ToBytes(Int32 value)
         {
-            byte[] result = null;
             if (BitConverter.IsLittleEndian)
             {
-                result = BigEndianBitConverter.ReverseBytes(BitConverter.GetBytes(value), 0, 4);
+                return ReverseBytes(BitConverter.GetBytes(value), 0, 4);
             }
-            else
-            {
-                result = BitConverter.GetBytes(value);
-            }
-            return result;
+            return BitConverter.GetBytes(value);
         }
         public static byte[] UInt32ToBytes(UInt32 value)
         {
-            byte[] result = null;
             if (BitConverter.IsLittleEndian)
             {
-                result = BigEndianBitConverter.ReverseBytes(BitConverter.GetBytes(value), 0, 4);
+                return ReverseBytes(BitConverter.GetBytes(value), 0, 4);
             }
-            else
-            {
-                result = BitConverter.GetBytes(value);
-            }
-            return result;
+            return BitConverter.GetBytes(value);
         }
         public static byte[] Int64ToBytes(Int64 value)
         {
-            byte[] result = null;
             if (BitConverter.IsLittleEndian)
             {
-                result = BigEndianBitConverter.ReverseBytes(BitConverter.GetBytes(value), 0, 8);
+                return ReverseBytes(BitConverter.GetBytes(value), 0, 8);
             }
-            else
-            {
-                result = BitConverter.GetBytes(value);
-            }
-            return result;
+            return BitConverter.GetBytes(value);
         }
         public static Int16 ToInt16(byte[] value, int startIndex)
         {
@@ -80,7 +55,7 @@ namespace GarviVo.DeviceBackup.MBDB_Parse
             {
                 // Reverses the slice into a new array, so the call reads from index 0 rather than
                 // startIndex.
-                return BitConverter.ToInt16(BigEndianBitConverter.ReverseBytes(value, startIndex, 2), 0);
+                return BitConverter.ToInt16(ReverseBytes(value, startIndex, 2), 0);
             }
             return BitConverter.ToInt16(value, startIndex);
         }
@@ -88,7 +63,7 @@ namespace GarviVo.DeviceBackup.MBDB_Parse
         {
             if (BitConverter.IsLittleEndian)
             {
-                return BitConverter.ToUInt16(BigEndianBitConverter.ReverseBytes(value, startIndex, 2), 0);
+                return BitConverter.ToUInt16(ReverseBytes(value, startIndex, 2), 0);
             }
             return BitConverter.ToUInt16(value, startIndex);
         }
@@ -96,7 +71,7 @@ namespace GarviVo.DeviceBackup.MBDB_Parse
         {
             if (BitConverter.IsLittleEndian)
             {
-                return BitConverter.ToInt32(BigEndianBitConverter.ReverseBytes(value, startIndex, 4), 0);
+                return BitConverter.ToInt32(ReverseBytes(value, startIndex, 4), 0);
             }
             return BitConverter.ToInt32(value, startIndex);
         }
@@ -104,7 +79,7 @@ namespace GarviVo.DeviceBackup.MBDB_Parse
         {
             if (BitConverter.IsLittleEndian)
             {
-                return BitConverter.ToUInt32(BigEndianBitConverter.ReverseBytes(value, startIndex, 4), 0);
+                return BitConverter.ToUInt32(ReverseBytes(value, startIndex, 4), 0);
             }
             return BitConverter.ToUInt32(value, startIndex);
         }
@@ -112,7 +87,7 @@ namespace GarviVo.DeviceBackup.MBDB_Parse
         {
             if (BitConverter.IsLittleEndian)
             {
-                return BitConverter.ToInt64(BigEndianBitConverter.ReverseBytes(value, startIndex, 8), 0);
+                return BitConverter.ToInt64(ReverseBytes(value, startIndex, 8), 0);
             }
             return BitConverter.ToInt64(value, startIndex);
         }
@@ -123,13 +98,13 @@ namespace GarviVo.DeviceBackup.MBDB_Parse
         /// </summary>
         private static byte[] ReverseBytes(byte[] inArray, int offset, int count)
         {
-            int num = count;
-            byte[] array = new byte[count];
+            int last = count;
+            byte[] reversed = new byte[count];
             for (int i = offset; i < offset + count; i++)
             {
-                array[--num] = inArray[i];
+                reversed[--last] = inArray[i];
             }
-            return array;
+            return reversed;
         }
     }
 }
