@@ -109,19 +109,16 @@ namespace GarviVo.Transfer.ResultData
         /// </summary>
         private bool CheckTransferSuccess()
         {
-            double iSkipAndErrorCount = (double)(SkipCollection.Count+FailedCollection.Count);
+            int iSkipAndErrorCount = SkipCollection.Count+FailedCollection.Count;
 
             // TotalCount of zero means nothing was counted, so this reports no success even if the
             // success list holds entries.
             if (TotalCount == 0)
                 return false;
 
-          double iTransferedCount =  TotalCount - iSkipAndErrorCount;
+          int iTransferedCount =  TotalCount - iSkipAndErrorCount;
 
-          if (iTransferedCount > 0)
-              return true;
-              else
-          return false;
+          return iTransferedCount > 0;
             
         }
     }
