@@ -21,10 +21,10 @@ namespace GarviVo.CPod
     {
         internal IPod _iPod;
 
-        private bool _uIDislay = false;
+        private bool _uiDisplay = false;
         
         //设置同步到iPhone的列表值
-        private uint _reBindListValue = 0xFFFFFFFF;
+        private uint _reBindListValue = (uint)ReBindValueTypes.AllTypes;
     
 
 
@@ -208,8 +208,8 @@ namespace GarviVo.CPod
 
         public bool UIDisplay
         {
-            get { return _uIDislay; }
-            set { _uIDislay = value; }
+            get { return _uiDisplay; }
+            set { _uiDisplay = value; }
         }
 
         /// <summary>
@@ -283,17 +283,11 @@ namespace GarviVo.CPod
         /// <param name="TrackItem">待删除的Track对象.</param>
         public bool TracksRemove(Track TrackItem)
         {
-            long longnum = TrackItem.DBId;
+            Track sourceTrackItem = _iPod.Tracks.FindByDBId(TrackItem.DBId);
 
-            Track SouceTrackItem = _iPod.Tracks.FindByDBId(longnum);
+            if (sourceTrackItem == null) return false;
 
-            if (SouceTrackItem == null) return false;
-
-            bool result;
-
-            result=_iPod.Tracks.Remove(SouceTrackItem);
-
-            return result;
+            return _iPod.Tracks.Remove(sourceTrackItem);
         }
 
 

@@ -251,25 +251,25 @@ namespace GarviVo.Converter.ConvertTools
         /// <summary>
         /// 检查文件路径
         /// </summary>
-        /// <param name="saveFloder"></param>
+        /// <param name="saveFolder"></param>
         /// <param name="fileName"></param>
         /// <param name="count"></param>
         /// <returns></returns>
-        private string CheckFilePath(string saveFloder, string fileName, int count = 0) {
+        private string CheckFilePath(string saveFolder, string fileName, int count = 0) {
             string path = "";
             if (count == 0) {
-                path = Path.Combine(saveFloder, fileName);
+                path = Path.Combine(saveFolder, fileName);
             }
             else {
                 string extension = Path.GetExtension(fileName);
                 // Inserts the counter before the extension. For example, "song.mp3" with count 2
                 // becomes "song (2) .mp3". The counter grows by one until an unused name is found.
                 string numberedFileName = fileName.Insert(fileName.Length - extension.Length, " (" + count + ") ");
-                path = Path.Combine(saveFloder, numberedFileName);
+                path = Path.Combine(saveFolder, numberedFileName);
             }
             // Recursion depth equals the number of existing files with the same base name.
             if (File.Exists(path)) {
-                path = CheckFilePath(saveFloder, fileName, ++count);
+                path = CheckFilePath(saveFolder, fileName, ++count);
             }
             return path;
         }
