@@ -3,17 +3,14 @@ using System.Collections.Generic;
 
 namespace DorlaNo.Parsers.Photo
 {
-    /// <summary>  
-    /// Photo  
-    /// </summary>  
+    /// <summary>
+    /// One item from the library, photo or video. Most members are plain stored values, and no
+    /// setter checks its input. Only KindSubtype has a side effect, and CreateTime is the only
+    /// computed value.
+    /// </summary>
     public class NewPhoto
     {
         #region 
-        /// <summary>
-        /// Class comment: one item from the library, photo or video. Most members are plain stored
-        /// values, and no setter checks its input. Only KindSubtype has a side effect, and
-        /// CreateTime is the only computed value.
-        /// </summary>
         public bool IsSelected
         {
             get { return _isSelected; }

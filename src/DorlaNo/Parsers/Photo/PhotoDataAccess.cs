@@ -33,28 +33,28 @@ namespace DorlaNo.Parsers.Photo
             string photoType = "0,3,6,256";
             string sql = "";
             string field = "";
-            SQLiteCommand aa = null;
+            SQLiteCommand command = null;
             // ZAVALANCHEUUID is added to the column list only where this returns true, and only in
             // the version 5 to 7 branches. From version 8 on the column is always selected, with
             // no check.
             bool isUUid = GetUUidResult();
-            string UUid = "";
+            string avalancheUuidColumn = "";
             // ZIMPORTEDBY is selected only when the column exists in this database, so the same
-            // code can run against schemas that lack it. The leading comma in addIMSE lets it be
-            // concatenated straight after the previous column.
+            // code can run against schemas that lack it. The leading comma in importedByColumn lets
+            // it be concatenated straight after the previous column.
             bool isImportedBy = CheckTableFieldIsExist("ZADDITIONALASSETATTRIBUTES", "ZIMPORTEDBY");
-            string addIMSE = "";
+            string importedByColumn = "";
             if (isImportedBy)
             {
-                addIMSE = ",ZIMPORTEDBY";
+                importedByColumn = ",ZIMPORTEDBY";
             }
             // Appended only to the smart-album queries near the end, turning "order by
             // ZDATECREATED" into "order by ZDATECREATED DESC" so the newest come first. It relies
             // on every such query ending in its ORDER BY clause with nothing after it.
             string desc = " DESC";
-            if (isUUid == true)
+            if (isUUid)
             {
-                UUid = ",ZAVALANCHEUUID";
+                avalancheUuidColumn = ",ZAVALANCHEUUID";
             }
 
             // The numbered join table between albums and assets (Z_6ASSETS here, Z_8ASSETS for 6,
@@ -64,7 +64,7 @@ namespace DorlaNo.Parsers.Photo
             if (currentVersion.Major == 5)
             {
                 field = @"a.Z_PK,ZDATECREATED,a.ZKIND,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,
-                                        b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME" + UUid + "";
+                                        b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME" + avalancheUuidColumn + "";
                 sql = @"select  {0}
                                         FROM ZGENERICASSET as a 
                                         left join ZADDITIONALASSETATTRIBUTES b
@@ -80,7 +80,7 @@ namespace DorlaNo.Parsers.Photo
                 if (photoAlbum.AlbumType == AlbumTypeEnum.CameraRoll)
                 {
                     field = @"a.Z_PK,ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,
-                                        b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,b.ZDURATION" + UUid + "";
+                                        b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,b.ZDURATION" + avalancheUuidColumn + "";
                     sql = @"SELECT  {0}
                                             FROM ZGENERICASSET as a 
                                             left join ZADDITIONALASSETATTRIBUTES b
@@ -93,7 +93,7 @@ namespace DorlaNo.Parsers.Photo
                 else
                 {
                     field = @"a.Z_PK,ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,
-                                        b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,b.ZDURATION" + UUid + "";
+                                        b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,b.ZDURATION" + avalancheUuidColumn + "";
                     sql = @"select {0}
                                         FROM ZGENERICASSET as a 
                                         left join ZADDITIONALASSETATTRIBUTES b
@@ -110,7 +110,7 @@ namespace DorlaNo.Parsers.Photo
                 if (photoAlbum.AlbumType == AlbumTypeEnum.CameraRoll)
                 {
                     field = @"a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE,
-                                        b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,a.ZKINDSUBTYPE,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,b.ZDURATION,b.ZCREATORBUNDLEID" + addIMSE + "" + UUid + "";
+                                        b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,a.ZKINDSUBTYPE,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,b.ZDURATION,b.ZCREATORBUNDLEID" + importedByColumn + "" + avalancheUuidColumn + "";
                     sql = @"SELECT  {0}
                                             FROM ZGENERICASSET as a 
                                             left join ZADDITIONALASSETATTRIBUTES b
@@ -120,7 +120,7 @@ namespace DorlaNo.Parsers.Photo
                 else
                 {
                     field = @"a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE,
-                                        b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,a.ZKINDSUBTYPE,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,b.ZCREATORBUNDLEID" + addIMSE + "" + UUid + "";
+                                        b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,a.ZKINDSUBTYPE,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,b.ZCREATORBUNDLEID" + importedByColumn + "" + avalancheUuidColumn + "";
                     sql = @"select {0}
                                         FROM ZGENERICASSET as a 
                                         left join ZADDITIONALASSETATTRIBUTES b
@@ -136,13 +136,13 @@ namespace DorlaNo.Parsers.Photo
                 // than new Version("8.2.0"). A device reporting "8.2" or "8.2.0" therefore gets
                 // the Z_16 tables, while "8.2.1" gets the Z_17 tables. new Version throws on a
                 // string it cannot parse.
-                Version com = new Version("8.2.0");
+                Version lastZ16Version = new Version("8.2.0");
                 Version device = new Version(_ipod.DeviceInfo.Version);
                 string Album = "";
                 if (photoAlbum.AlbumType == AlbumTypeEnum.CameraRoll)
                 {
                     field = @"a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZFAVORITE,a.ZDURATION,
-                                b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCLOUDMASTER,b.ZCREATORBUNDLEID" + addIMSE + "";
+                                b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCLOUDMASTER,b.ZCREATORBUNDLEID" + importedByColumn + "";
                     // Trashed assets are always excluded. Hidden assets are kept only when
                     // ZAVALANCHEPICKTYPE is 52 or 16, so those burst picks stay in the camera roll
                     // even when hidden.
@@ -155,7 +155,7 @@ namespace DorlaNo.Parsers.Photo
                 else
                 {
                     // This test is strict, so version 8.2.0 itself falls to the older table pair.
-                    if (device > com)
+                    if (device > lastZ16Version)
                     {
                         Album = "select Z_24ASSETS FROM Z_17ASSETS WHERE Z_17ALBUMS=@albumKey";
                     }
@@ -164,7 +164,7 @@ namespace DorlaNo.Parsers.Photo
                         Album = "select Z_23ASSETS FROM Z_16ASSETS WHERE Z_16ALBUMS=@albumKey";
                     }
                     field = @"a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZFAVORITE,a.ZDURATION,
-                                b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCLOUDMASTER,b.ZCREATORBUNDLEID" + addIMSE + "";
+                                b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCLOUDMASTER,b.ZCREATORBUNDLEID" + importedByColumn + "";
                     sql = @"select {0} FROM ZGENERICASSET as a 
                                         left join ZADDITIONALASSETATTRIBUTES b
                                         ON a.zadditionalattributes=b.Z_PK
@@ -194,7 +194,7 @@ namespace DorlaNo.Parsers.Photo
                     // DBZHASADJUSTMENTS supplies only the column name. The "a." prefix is added
                     // here, so that value must not carry its own table alias.
                     field = @"a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZFAVORITE,
-                                b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + addIMSE + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                                b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + importedByColumn + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     sql = @"SELECT  {0}
                                             FROM ZGENERICASSET as a 
                                             left join ZADDITIONALASSETATTRIBUTES b
@@ -214,7 +214,7 @@ namespace DorlaNo.Parsers.Photo
                         Album = "select Z_23ASSETS FROM Z_16ASSETS WHERE Z_16ALBUMS=@albumKey";
                     }
                     field = @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZFAVORITE,
-                                b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + addIMSE + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                                b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + importedByColumn + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     sql = @"select {0}
                                 FROM ZGENERICASSET as a 
                                             left join ZADDITIONALASSETATTRIBUTES b
@@ -239,7 +239,7 @@ namespace DorlaNo.Parsers.Photo
                 if (photoAlbum.AlbumType == AlbumTypeEnum.CameraRoll)
                 {
                     field = @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZFAVORITE,
-                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + addIMSE + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + importedByColumn + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     sql = @"SELECT  {0}
                                             FROM ZGENERICASSET as a 
                                             left join ZADDITIONALASSETATTRIBUTES b
@@ -277,7 +277,7 @@ namespace DorlaNo.Parsers.Photo
                     }
 
                     field = @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZFAVORITE,
-                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + addIMSE + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + importedByColumn + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     sql = @"select {0}
                                             FROM ZGENERICASSET as a 
                                             left join ZADDITIONALASSETATTRIBUTES b
@@ -306,7 +306,7 @@ namespace DorlaNo.Parsers.Photo
                     // ZFAVORITE, so code that reads both result sets cannot assume the same
                     // columns.
                     field = @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZDEPTHSTATES,a.ZPLAYBACKSTYLE,a.ZFAVORITE,a.ZLONGITUDE,a.ZLATITUDE,
-                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + addIMSE + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + importedByColumn + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     sql = @"SELECT  {0}
                                             FROM ZGENERICASSET as a 
                                             left join ZADDITIONALASSETATTRIBUTES b
@@ -341,7 +341,7 @@ namespace DorlaNo.Parsers.Photo
                     }
 
                     field = @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZPLAYBACKSTYLE,a.ZLONGITUDE,a.ZLATITUDE,
-                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + addIMSE + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + importedByColumn + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     sql = @"select {0}
                                             FROM ZGENERICASSET as a 
                                             left join ZADDITIONALASSETATTRIBUTES b
@@ -379,7 +379,7 @@ namespace DorlaNo.Parsers.Photo
                 if (photoAlbum.AlbumType == AlbumTypeEnum.CameraRoll)
                 {
                     field = @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZPLAYBACKSTYLE,a.ZFAVORITE,a.ZLONGITUDE,a.ZLATITUDE,a.ZUNIFORMTYPEIDENTIFIER,ZPACKEDBADGEATTRIBUTES,
-                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + addIMSE + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + importedByColumn + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     // From version 14 assets live in ZASSET rather than ZGENERICASSET.
                     sql = @"SELECT  {0}
                                             FROM ZASSET as a 
@@ -417,7 +417,7 @@ namespace DorlaNo.Parsers.Photo
                     }
 
                     field = @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZPLAYBACKSTYLE,a.ZLONGITUDE,a.ZLATITUDE,a.ZUNIFORMTYPEIDENTIFIER,a.ZPACKEDBADGEATTRIBUTES,
-                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + addIMSE + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                                            b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZCREATORBUNDLEID" + importedByColumn + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     sql = @"select {0}
                                             FROM ZASSET as a 
                                             left join ZADDITIONALASSETATTRIBUTES b
@@ -458,14 +458,14 @@ namespace DorlaNo.Parsers.Photo
                         field =
                             @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZPLAYBACKSTYLE,a.ZFAVORITE,a.ZLONGITUDE,a.ZLATITUDE,a.ZUNIFORMTYPEIDENTIFIER,ZPACKEDBADGEATTRIBUTES,a.ZLIBRARYSCOPESHARESTATE,
                                             b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZIMPORTEDBYBUNDLEIDENTIFIER AS ZCREATORBUNDLEID" +
-                            addIMSE + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                            importedByColumn + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     }
                     else
                     {
                         field =
                             @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZPLAYBACKSTYLE,a.ZFAVORITE,a.ZLONGITUDE,a.ZLATITUDE,a.ZUNIFORMTYPEIDENTIFIER,ZPACKEDBADGEATTRIBUTES,
                                             b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZIMPORTEDBYBUNDLEIDENTIFIER AS ZCREATORBUNDLEID" +
-                            addIMSE + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                            importedByColumn + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     }
 
                     // ZSPATIALTYPE is appended last, and only when the column exists, so the
@@ -535,14 +535,14 @@ namespace DorlaNo.Parsers.Photo
                         field =
                             @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZPLAYBACKSTYLE,a.ZLONGITUDE,a.ZLATITUDE,a.ZUNIFORMTYPEIDENTIFIER,a.ZPACKEDBADGEATTRIBUTES,a.ZLIBRARYSCOPESHARESTATE,a.ZDUPLICATEMETADATAMATCHINGALBUM,a.ZDUPLICATEPERCEPTUALMATCHINGALBUM,
                                             b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZIMPORTEDBYBUNDLEIDENTIFIER AS ZCREATORBUNDLEID" +
-                            addIMSE + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                            importedByColumn + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     }
                     else
                     {
                         field =
                             @" a.Z_PK,a.ZDATECREATED,a.ZKIND,a.ZMODIFICATIONDATE,a.ZTRASHEDDATE,ZFILENAME,ZUUID,ZDIRECTORY,ZSAVEDASSETTYPE,a.ZAVALANCHEPICKTYPE, a.ZDURATION,a.ZTRASHEDSTATE,a.ZHIDDEN,a.ZPLAYBACKSTYLE,a.ZLONGITUDE,a.ZLATITUDE,a.ZUNIFORMTYPEIDENTIFIER,a.ZPACKEDBADGEATTRIBUTES,
                                             b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,b.ZORIGINALFILENAME,a.ZKINDSUBTYPE,ZAVALANCHEUUID,a.ZCLOUDLOCALSTATE,b.ZCAMERACAPTUREDEVICE,b.ZIMPORTEDBYBUNDLEIDENTIFIER AS ZCREATORBUNDLEID" +
-                            addIMSE + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
+                            importedByColumn + "" + zdepthtype + "," + masterKey + "," + "a." + DBZHASADJUSTMENTS;
                     }
 
                     if (currentVersion.Major >= 18)
@@ -592,7 +592,7 @@ namespace DorlaNo.Parsers.Photo
                     {
                         if (!string.IsNullOrEmpty(sql))
                         {
-                            aa = new SQLiteCommand(sql, _photoConnection);
+                            command = new SQLiteCommand(sql, _photoConnection);
                             if (photoAlbum.AlbumType == AlbumTypeEnum.CameraRoll)
                             {
                                 // Stores the camera-roll key in _cameraBurstKey as a side effect
@@ -603,14 +603,14 @@ namespace DorlaNo.Parsers.Photo
                             // queries select by saved type and have no placeholder.
                             if (sql.Contains("@albumKey"))
                             {
-                                aa.Parameters.AddWithValue("albumKey", photoAlbum.Key);
+                                command.Parameters.AddWithValue("albumKey", photoAlbum.Key);
                             }
                         }
                     }
                     catch (Exception ex)
                     {
                         // Exceptions are logged with their message, and the method continues to
-                        // return aa, which is null if construction failed.
+                        // return command, which is null if construction failed.
                         Log.WriteInfo("Read PhotoAlbum Exception:" + ex.Message);
                     }
                 }
@@ -958,10 +958,10 @@ namespace DorlaNo.Parsers.Photo
                     {
                         OpenConnection();
                     }
-                    aa = new SQLiteCommand(sql, _photoConnection);
+                    command = new SQLiteCommand(sql, _photoConnection);
                 }
             }
-            return aa;
+            return command;
         }
     }
 }

@@ -68,9 +68,9 @@ namespace DorlaNo.Parsers.Photo
                     // one is treated as absent.
                     if (tableName == "ZSIDECARFILE")
                     {   
-                        using (SQLiteCommand cmd1 = new SQLiteCommand(string.Format("SELECT COUNT(*) as num FROM {0}", tableName), _photoConnection))
+                        using (SQLiteCommand countCommand = new SQLiteCommand(string.Format("SELECT COUNT(*) as num FROM {0}", tableName), _photoConnection))
                         {
-                            result = cmd1.ExecuteScalar();
+                            result = countCommand.ExecuteScalar();
                             if (result != null)
                             {
                                 if (Convert.ToInt32(result) > 0)
@@ -144,12 +144,11 @@ namespace DorlaNo.Parsers.Photo
         /// <summary>
         /// 将时间戳转换成时间
         /// </summary>
-        /// <param name="dateStemp">时间戳</param>
+        /// <param name="dateStamp">时间戳</param>
         /// <param name="isKeepUTCTime"></param>
         /// <returns></returns>
-        protected DateTime GetDate(decimal dateStemp, bool isKeepUTCTime = false)
+        protected DateTime GetDate(decimal dateStamp, bool isKeepUTCTime = false)
         {
-            decimal compareNum = dateStemp;
             // On any failure, including an out-of-range stamp, the current local time is returned
             // instead and the error only logged.
             DateTime resultDate = DateTime.Now;
@@ -160,11 +159,11 @@ namespace DorlaNo.Parsers.Photo
                 // Device timestamps count seconds from 2001-01-01 00:00:00; e.g. 86400 plus offset
                 // 0 gives 2001-01-02.
                 DateTime startDate = new DateTime(2001, 1, 1, 0, 0, 0);
-                resultDate = startDate.AddSeconds((double)compareNum + timeZoneOffsetFromUTC);
+                resultDate = startDate.AddSeconds((double)dateStamp + timeZoneOffsetFromUTC);
             }
             catch (Exception ex)
             {
-                LogMessager.WriteInfo(string.Format("Get Photo Date Exception:\r\n StackTrace:{0}\r\nMessage:{1}\r\n DateStemp:{2}", ex.StackTrace, ex.Message, dateStemp));
+                LogMessager.WriteInfo(string.Format("Get Photo Date Exception:\r\n StackTrace:{0}\r\nMessage:{1}\r\n DateStemp:{2}", ex.StackTrace, ex.Message, dateStamp));
             }
             return resultDate;
         }
@@ -182,15 +181,15 @@ namespace DorlaNo.Parsers.Photo
             // fetching the database from the device.
             if (string.IsNullOrEmpty(this.PhotoNativeDbPath))
             {
-                PhotoUUIDTools _tools = PhotoUUIDTools.getInstence();
-                DBPathModel model = _tools.GetDataBaseObject(_ipod, "PhotoStats");
+                PhotoUUIDTools tools = PhotoUUIDTools.getInstence();
+                DBPathModel model = tools.GetDataBaseObject(_ipod, "PhotoStats");
                 if (model != null)
                 {
                     this.PhotoNativeDbPath = model.LocalDBPath;
 
                     // Low disk space is reported but the path is still used; the copy may be
                     // incomplete.
-                    if (!_tools.IsFreeSpace && PhotoDBErrorMsgEvent != null)
+                    if (!tools.IsFreeSpace && PhotoDBErrorMsgEvent != null)
                     {
                         PhotoDBErrorMsgEvent("Export_NoEnough_Space_Txt");
                     }
