@@ -297,14 +297,14 @@ namespace GarviVo.RepairCleanMedia
                     // reports damage. This FileStream is opened in Open mode without a FileShare
                     // argument, so the file cannot be opened for writing elsewhere while it is
                     // held.
-                    FileStream fsc = new FileStream(iTunesCDBName, FileMode.Open);
+                    FileStream cdbStream = new FileStream(iTunesCDBName, FileMode.Open);
 
                     if (iPod.DeviceInfo.NeedHashABChkSum)
                     {
-                        fsc.Seek(171, SeekOrigin.Begin);
+                        cdbStream.Seek(171, SeekOrigin.Begin);
                         datas = new byte[57];
 
-                        fsc.Read(datas, 0, 57);
+                        cdbStream.Read(datas, 0, 57);
 
                         HashABString = Parsers.Helpers.byteToHexStr(datas);
                         HashType = CheckHashType.HASHAB;
@@ -316,9 +316,9 @@ namespace GarviVo.RepairCleanMedia
                     }
                     else if (iPod.ITunesDB.HashingScheme >= 2)
                     {
-                        fsc.Seek(114, SeekOrigin.Begin);
+                        cdbStream.Seek(114, SeekOrigin.Begin);
                         datas = new byte[46];
-                        fsc.Read(datas, 0, 46);
+                        cdbStream.Read(datas, 0, 46);
                         Hash72String = Parsers.Helpers.byteToHexStr(datas);
 
                         HashType = CheckHashType.HASH72;
@@ -327,9 +327,9 @@ namespace GarviVo.RepairCleanMedia
                     }
                     else
                     {
-                        fsc.Seek(88, SeekOrigin.Begin);
+                        cdbStream.Seek(88, SeekOrigin.Begin);
                         datas = new byte[20];
-                        fsc.Read(datas, 0, 20);
+                        cdbStream.Read(datas, 0, 20);
                         Hash58String = Parsers.Helpers.byteToHexStr(datas);
 
                         HashType = CheckHashType.HASH58;
@@ -656,7 +656,7 @@ namespace GarviVo.RepairCleanMedia
                     {
                         // Despite its name, this holds the keeper playlist's track list. Tracks
                         // from each duplicate that are not already in it are added to the keeper.
-                        var trackCount = ((Playlist)key).Tracks;
+                        var keptTracks = ((Playlist)key).Tracks;
 
                         var currentPlaylist = SimilarPlaylistCDBMedia[key];
 
@@ -668,7 +668,7 @@ namespace GarviVo.RepairCleanMedia
 
                                 if (itemTrack != null && itemTrack.Count() > 0)
                                 {
-                                    foreach (var t in itemTrack.Except(trackCount))
+                                    foreach (var t in itemTrack.Except(keptTracks))
                                     {
                                         ((Playlist)key).AddTrack(t);
                                     }
@@ -947,13 +947,13 @@ namespace GarviVo.RepairCleanMedia
 
             if (unFixeList != null && unFixeList.Count > 0)
             {
-                foreach (TrackStatus ufl in unFixeList)
+                foreach (TrackStatus unfixedTrack in unFixeList)
                 {
                     // Unfixable tracks other than orphan files are seeded into the skip list, so
                     // they are left to the unfixable list and not offered as duplicates.
-                    if (ufl.ObjectType != MediaObjectTypeEnum.MediaFileObject)
+                    if (unfixedTrack.ObjectType != MediaObjectTypeEnum.MediaFileObject)
                     {
-                        SimilarMediaPids.Add(ufl.ItemPid);
+                        SimilarMediaPids.Add(unfixedTrack.ItemPid);
                     }
                 }
             }
@@ -1068,22 +1068,22 @@ namespace GarviVo.RepairCleanMedia
 
                         List<TrackFromSqlite> similarTracks = new List<TrackFromSqlite>();
 
-                        foreach (var sIem in sqliteTracks)
+                        foreach (var sItem in sqliteTracks)
                         {
                             // If either track is purchased, title, album and artist decide the
                             // match and the file path and media kind are ignored.
-                            if (st.IsPurchased || sIem.IsPurchased)
+                            if (st.IsPurchased || sItem.IsPurchased)
                             {
-                                if (sIem.Title == st.Title && sIem.Album == st.Album && sIem.Artist == st.Artist && sIem.DBID != st.DBID)
+                                if (sItem.Title == st.Title && sItem.Album == st.Album && sItem.Artist == st.Artist && sItem.DBID != st.DBID)
                                 {
-                                    similarTracks.Add(sIem);
+                                    similarTracks.Add(sItem);
                                 }
                             }
                             else
                             {
-                                if (sIem.FilePath != st.FilePath && sIem.Title == st.Title && sIem.Album == st.Album && sIem.Artist == st.Artist && sIem.Mediakind == st.Mediakind && sIem.DBID != st.DBID)
+                                if (sItem.FilePath != st.FilePath && sItem.Title == st.Title && sItem.Album == st.Album && sItem.Artist == st.Artist && sItem.Mediakind == st.Mediakind && sItem.DBID != st.DBID)
                                 {
-                                    similarTracks.Add(sIem);
+                                    similarTracks.Add(sItem);
                                 }
                             }
                         }
@@ -1770,11 +1770,11 @@ namespace GarviVo.RepairCleanMedia
             }
 
             //Cache Media
-            var fileList1 = iPod.FileSystem.GetAllFiles(this.DeviceCacheFolderPath);
+            var cacheFileList = iPod.FileSystem.GetAllFiles(this.DeviceCacheFolderPath);
 
-            if (fileList1 != null && fileList1.Count > 0)
+            if (cacheFileList != null && cacheFileList.Count > 0)
             {
-                foreach (var file in fileList1)
+                foreach (var file in cacheFileList)
                 {
                     string path = file.FilePath;
                     if (path.StartsWith(iPod.FileSystem.DriveLetter))

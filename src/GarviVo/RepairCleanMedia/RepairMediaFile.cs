@@ -77,7 +77,7 @@ namespace GarviVo.RepairCleanMedia
                 this.TotalItem = this.RepairTrackList.Count;
                 // Adds every track to the database first; files are renamed only after
                 // SaveChanges, so no file is moved before its database entry has been saved.
-                List<Track> CachaeTrackList = PrepareTrack();
+                List<Track> cachedTrackList = PrepareTrack();
                 if (!RepairCancel)
                 {
                     bool saveFailed = false;
@@ -93,7 +93,7 @@ namespace GarviVo.RepairCleanMedia
                     }
                     if (!this.RepairCancel)
                     {
-                        int TotalCount = CachaeTrackList.Count();
+                        int TotalCount = cachedTrackList.Count();
                         // The total is reset to the number of tracks actually created, which can
                         // be smaller than the number of mappings after duplicates, failures or a
                         // cancel.
@@ -102,7 +102,7 @@ namespace GarviVo.RepairCleanMedia
                         string extension = "";
                         for (int i = 0; i < TotalCount; i++)
                         {
-                            Track track = CachaeTrackList[i];
+                            Track track = cachedTrackList[i];
                             // After a cancel or a failed save, every remaining track is still
                             // listed as failed, so the result counts add up to the total.
                             if (!this.RepairCancel && !saveFailed)
@@ -173,8 +173,8 @@ namespace GarviVo.RepairCleanMedia
             Track track = null;
             // MediaInfo is opened once for the whole batch and always closed afterwards; an error
             // on close is ignored.
-            MediaInfoTool mit = MediaInfoTool.getInstence();
-            mit.OpenMediaInfo();
+            MediaInfoTool mediaInfoTool = MediaInfoTool.getInstence();
+            mediaInfoTool.OpenMediaInfo();
             for (int i = 0; i < TotalCount; i++)
             {
                 if (this.RepairCancel)
@@ -188,7 +188,7 @@ namespace GarviVo.RepairCleanMedia
             }
             try
             {
-                mit.CloseMediaInfo();
+                mediaInfoTool.CloseMediaInfo();
             }
             catch
             {
