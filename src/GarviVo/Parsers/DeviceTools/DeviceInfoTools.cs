@@ -187,14 +187,14 @@ namespace GarviVo.Parsers.DeviceTools
             var cameraInfo = _iphone.GetDeviceInfo(dict) as Dictionary<string, object>;
             if (cameraInfo != null)
             {
-                var ar = GetDiagnosticsProperty(cameraInfo, "SerialNumber") as byte[];
-                if (ar != null)
+                var serialBytes = GetDiagnosticsProperty(cameraInfo, "SerialNumber") as byte[];
+                if (serialBytes != null)
                 {
-                    var num = FormatBytesTo16Str2(ar);
+                    var mesaNumber = FormatBytesToHex(serialBytes);
                     // Clearing here drops anything already in the dictionary, so this must run
                     // before other entries are added. LoadDevOtherInfo only adds afterwards.
                     _syscfgDataReadDict.Clear();
-                    _syscfgDataReadDict.Add(DevOtherInfoEnum.AppleMesaNumber.ToString(), num);
+                    _syscfgDataReadDict.Add(DevOtherInfoEnum.AppleMesaNumber.ToString(), mesaNumber);
                 }
             }
             else
@@ -218,10 +218,10 @@ namespace GarviVo.Parsers.DeviceTools
                     _syscfgDataReadDict.Add(typeStr, _iphone.SerialNumber);
                 }
 
-                var dic = _iphone.GetDeviceInfo();
-                if (dic != null)
+                var deviceValues = _iphone.GetDeviceInfo();
+                if (deviceValues != null)
                 {
-                    foreach (var item in dic)
+                    foreach (var item in deviceValues)
                     {
                         if (!_syscfgDataReadDict.ContainsKey(item.Key))
                         {
@@ -241,36 +241,36 @@ namespace GarviVo.Parsers.DeviceTools
             }
 
             //PowerInfo
-            string value = GetDeviceProp(PowerInfoEnum.Serial, "");
-            if (!string.IsNullOrEmpty(value))
+            string batterySerial = GetDeviceProp(PowerInfoEnum.Serial, "");
+            if (!string.IsNullOrEmpty(batterySerial))
             {
                 string typeStr = DevOtherInfoEnum.BatteryNumberType.ToString();
                 if (!_syscfgDataReadDict.ContainsKey(typeStr))
                 {
-                    _syscfgDataReadDict.Add(typeStr, value);
+                    _syscfgDataReadDict.Add(typeStr, batterySerial);
                 }
             }
 
             // CameraInfo
-            string value2 = GetDeviceProp(CameraInfoEnum.BackCameraModuleSerialNumString, "");
-            if (!string.IsNullOrEmpty(value2))
+            string backCameraSerial = GetDeviceProp(CameraInfoEnum.BackCameraModuleSerialNumString, "");
+            if (!string.IsNullOrEmpty(backCameraSerial))
             {
                 string typeStr = DevOtherInfoEnum.BackCameraModuleSerialNumString.ToString();
                 if (!_syscfgDataReadDict.ContainsKey(typeStr))
                 {
-                    _syscfgDataReadDict.Add(typeStr, value2);
+                    _syscfgDataReadDict.Add(typeStr, backCameraSerial);
                 }
             }
 
-            string value3 = GetDeviceProp(CameraInfoEnum.FrontCameraModuleSerialNumString, "");
-            if (!string.IsNullOrEmpty(value3))
+            string frontCameraSerial = GetDeviceProp(CameraInfoEnum.FrontCameraModuleSerialNumString, "");
+            if (!string.IsNullOrEmpty(frontCameraSerial))
             {
                 // The key name is used exactly as the enum member is spelled. Readers must use the
                 // same member to find it.
                 string typeStr = DevOtherInfoEnum.FrontCameCaptityraModuleSerialNumString.ToString();
                 if (!_syscfgDataReadDict.ContainsKey(typeStr))
                 {
-                    _syscfgDataReadDict.Add(typeStr, value3);
+                    _syscfgDataReadDict.Add(typeStr, frontCameraSerial);
                 }
             }
         }
@@ -424,21 +424,21 @@ namespace GarviVo.Parsers.DeviceTools
         string GetSyscfgValue(SyscfgEnum syscfgEnum, byte[] syscfgData, byte[] noteBytes, int valLen, ref int cfgIdx, int type = 0)
         {
             string val = "";
-            int notebs = noteBytes.Length;
-            var notebts = GetNextBytes(syscfgData, cfgIdx, notebs);
-            if (CompareBytes(notebts, noteBytes))
+            int tagLength = noteBytes.Length;
+            var foundTag = GetNextBytes(syscfgData, cfgIdx, tagLength);
+            if (CompareBytes(foundTag, noteBytes))
             {
                 if (type == 0 || type == 1)
                 {
-                    val = GetUTF8Or16Value(syscfgData, notebs, valLen, ref cfgIdx, type);
+                    val = GetUTF8Or16Value(syscfgData, tagLength, valLen, ref cfgIdx, type);
                 }
                 else if (type == 2)
                 {
-                    val = GetOffsetValue(syscfgData, notebs, valLen, ref cfgIdx);
+                    val = GetOffsetValue(syscfgData, tagLength, valLen, ref cfgIdx);
                 }
                 else if (type == 3)
                 {
-                    val = GetAppleMesaNumber(syscfgData, notebs, valLen, ref cfgIdx);
+                    val = GetAppleMesaNumber(syscfgData, tagLength, valLen, ref cfgIdx);
                 }
             }
 
@@ -488,14 +488,14 @@ namespace GarviVo.Parsers.DeviceTools
             // the blob. For example, lengths 12 and 0x80 mean the value is read as UTF8 from bytes
             // 0x80 to 0x8B. If either integer is missing, it reads as 0, and a zero length yields
             // an empty string.
-            byte[] leftb = GetNextBytes(syscfgData, cfgIdx + len, valLen);
-            byte[] rightb = GetNextBytes(syscfgData, cfgIdx + len + valLen, valLen);
-            int left = GetBytesLen(leftb);
-            int right = GetBytesLen(rightb);
-            byte[] valb = GetNextBytes(syscfgData, right, left);
-            if (valb != null)
+            byte[] lengthBytes = GetNextBytes(syscfgData, cfgIdx + len, valLen);
+            byte[] offsetBytes = GetNextBytes(syscfgData, cfgIdx + len + valLen, valLen);
+            int valueLength = GetBytesLen(lengthBytes);
+            int valueOffset = GetBytesLen(offsetBytes);
+            byte[] valueBytes = GetNextBytes(syscfgData, valueOffset, valueLength);
+            if (valueBytes != null)
             {
-                val = Encoding.UTF8.GetString(valb);
+                val = Encoding.UTF8.GetString(valueBytes);
             }
 
             return val;
@@ -507,16 +507,16 @@ namespace GarviVo.Parsers.DeviceTools
         string GetUTF8Or16Value(byte[] syscfgData, int len, int valLen, ref int cfgIdx, int type)
         {
             string val = "";
-            byte[] bytes2 = GetNextBytes(syscfgData, cfgIdx + len, valLen);
-            if (bytes2 != null && bytes2.Length == valLen)
+            byte[] valueBytes = GetNextBytes(syscfgData, cfgIdx + len, valLen);
+            if (valueBytes != null && valueBytes.Length == valLen)
             {
                 if (type == 0)
                 {
-                    val = Encoding.UTF8.GetString(bytes2);
+                    val = Encoding.UTF8.GetString(valueBytes);
                 }
                 else if (type == 1)
                 {
-                    val = FormatBytesTo16Str(bytes2);
+                    val = FormatBytesTo16Str(valueBytes);
                 }
 
                 if (!string.IsNullOrEmpty(val))
@@ -539,18 +539,17 @@ namespace GarviVo.Parsers.DeviceTools
         {
             // This skips the tag plus four more bytes, then reads a 4-byte integer. Adding 4 to
             // that integer gives the absolute offset of the serial data.
-            int left = cfgIdx + len + 4; // 4个8
-            byte[] leftb = GetNextBytes(syscfgData, left, 4);
-            int len2 = GetBytesLen(leftb) + 4;
+            int offsetPosition = cfgIdx + len + 4; // 4个8
+            byte[] offsetBytes = GetNextBytes(syscfgData, offsetPosition, 4);
+            int serialOffset = GetBytesLen(offsetBytes) + 4;
             // Four 4-byte groups are each reversed and written as two-digit hex, which gives 32
             // characters when all are present. A group past the end of the blob adds nothing, so
             // the result can be shorter.
-            var val = ByteInvert(GetNextBytes(syscfgData, len2, 4));
-            var val2 = ByteInvert(GetNextBytes(syscfgData, len2 + 4, 4));
-            var val3 = ByteInvert(GetNextBytes(syscfgData, len2 + 8, 4));
-            var val4 = ByteInvert(GetNextBytes(syscfgData, len2 + 12, 4));
-            string serNum = FormatBytesTo16Str2(val) + FormatBytesTo16Str2(val2) + FormatBytesTo16Str2(val3) + FormatBytesTo16Str2(val4);
-            return serNum;
+            var part1 = ByteInvert(GetNextBytes(syscfgData, serialOffset, 4));
+            var part2 = ByteInvert(GetNextBytes(syscfgData, serialOffset + 4, 4));
+            var part3 = ByteInvert(GetNextBytes(syscfgData, serialOffset + 8, 4));
+            var part4 = ByteInvert(GetNextBytes(syscfgData, serialOffset + 12, 4));
+            return FormatBytesToHex(part1) + FormatBytesToHex(part2) + FormatBytesToHex(part3) + FormatBytesToHex(part4);
         }
 
         /// <summary>
@@ -563,16 +562,15 @@ namespace GarviVo.Parsers.DeviceTools
             {
                 for (int i = 0; i < bytes.Length; i++)
                 {
-                    var b16 = bytes[i];
                     if (i == bytes.Length - 1)
                     {
                         // "X" does not pad, so the byte 0x0A becomes "A". For example, bytes 00 1A
                         // 0B give "0:1A:B".
-                        str += b16.ToString("X");
+                        str += bytes[i].ToString("X");
                     }
                     else
                     {
-                        str += b16.ToString("X") + ":";
+                        str += bytes[i].ToString("X") + ":";
                     }
                 }
             }
@@ -581,20 +579,18 @@ namespace GarviVo.Parsers.DeviceTools
         }
 
         /// <summary>
-        /// 格式化bytes2
+        /// 格式化bytes，每字节两位
         /// </summary>
-        string FormatBytesTo16Str2(byte[] bytes)
+        string FormatBytesToHex(byte[] bytes)
         {
             string str = "";
             if (bytes != null)
             {
                 for (int i = 0; i < bytes.Length; i++)
                 {
-                    var b16 = bytes[i];
-
                     // "X2" pads each byte to two digits, so 0x0A becomes "0A". This keeps the
                     // concatenated output at a fixed width.
-                    str += b16.ToString("X2");
+                    str += bytes[i].ToString("X2");
 
                 }
             }
@@ -706,11 +702,7 @@ namespace GarviVo.Parsers.DeviceTools
             }
             else
             {
-                var val1 = GetDiagnosticsProperty(_powerInfoDict, type.ToString());
-                if (val1 != null)
-                {
-                    val = val1;
-                }
+                val = GetDiagnosticsProperty(_powerInfoDict, type.ToString());
             }
 
             if (val != null)
@@ -733,8 +725,7 @@ namespace GarviVo.Parsers.DeviceTools
         /// </summary>
         public T GetDeviceProp<T>(CameraInfoEnum type, T def = default(T))
         {
-            object val = null;
-            val = GetDiagnosticsProperty(_cameraInfoDict, type.ToString());
+            object val = GetDiagnosticsProperty(_cameraInfoDict, type.ToString());
             if (val != null)
             {
                 try
@@ -790,16 +781,16 @@ namespace GarviVo.Parsers.DeviceTools
             // level anywhere along it gives null.
             if (infoDict != null && infoDict.ContainsKey("Diagnostics"))
             {
-                var dct = infoDict["Diagnostics"] as Dictionary<string, object>;
-                if (dct != null && dct.ContainsKey("IORegistry"))
+                var diagnostics = infoDict["Diagnostics"] as Dictionary<string, object>;
+                if (diagnostics != null && diagnostics.ContainsKey("IORegistry"))
                 {
-                    var p = dct["IORegistry"] as Dictionary<string, object>;
-                    if (p != null)
+                    var ioRegistry = diagnostics["IORegistry"] as Dictionary<string, object>;
+                    if (ioRegistry != null)
                     {
                         var key = type.ToString();
-                        if (p.ContainsKey(key))
+                        if (ioRegistry.ContainsKey(key))
                         {
-                            val = p[key];
+                            val = ioRegistry[key];
                         }
                     }
                 }
@@ -877,7 +868,7 @@ namespace GarviVo.Parsers.DeviceTools
 
                 if (year > 0)
                 {
-                    var cd = CultureInfo.InvariantCulture.Calendar;
+                    var calendar = CultureInfo.InvariantCulture.Calendar;
                     // 年的开始时间
                     var yearStart = GetDateWeek(year, 1, 1);
                     if (isEarly)
@@ -889,7 +880,7 @@ namespace GarviVo.Parsers.DeviceTools
                     {
                         // AddWeeks counts from the Sunday found above. For example, week 3 adds 2
                         // weeks.
-                        yearStart = cd.AddWeeks(yearStart, week - 1);
+                        yearStart = calendar.AddWeeks(yearStart, week - 1);
                     }
 
                     releaseTime = yearStart;
@@ -928,7 +919,7 @@ namespace GarviVo.Parsers.DeviceTools
                     if (year > baseYear)
                     {
                         // 年的开始时间
-                        var cd = CultureInfo.InvariantCulture.Calendar;
+                        var calendar = CultureInfo.InvariantCulture.Calendar;
                         var yearStart = GetDateWeek(year, 1, 1);
                         // For example, the serial "xxx5123" gives year 2015. January 1, 2015 is a
                         // Thursday, so the start moves to Sunday January 4 and week 12 becomes 11.
@@ -941,7 +932,7 @@ namespace GarviVo.Parsers.DeviceTools
 
                         if (week > 1)
                         {
-                            yearStart = cd.AddWeeks(yearStart, week - 1);
+                            yearStart = calendar.AddWeeks(yearStart, week - 1);
                         }
 
                         // 非第一天
