@@ -309,7 +309,7 @@ namespace GarviVo.Parsers.Information.Service
                             }
                         case "parent":
                             {
-                                List<object> parents = (itemDict[key] == null) ? null : (List<object>)itemDict[key];
+                                List<object> parents = (List<object>)itemDict[key];
                                 if (parents != null)
                                 {
                                     foreach (var parent in parents)

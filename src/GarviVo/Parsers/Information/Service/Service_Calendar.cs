@@ -65,13 +65,11 @@ namespace GarviVo.Parsers.Information.Service
 			if (isSkip)
 			{
 				isSkip = false;
+				foreach (CalendarEvent item in calendars)
 				{
-					foreach (CalendarEvent item in calendars)
-					{
-						FailOrSkipEvent?.Invoke(item, isFail: false);
-					}
-					return false;
+					FailOrSkipEvent?.Invoke(item, isFail: false);
 				}
+				return false;
 			}
 			List<object> plist = null;
 			List<object> reciveObj = null;
@@ -88,9 +86,9 @@ namespace GarviVo.Parsers.Information.Service
 			plist = PrepareCalendarPlist(calendars, InformationOperationType.Insert);
 			if (plist == null || plist.Count == 0)
 			{
-				foreach (CalendarEvent item2 in calendars)
+				foreach (CalendarEvent item in calendars)
 				{
-					FailOrSkipEvent?.Invoke(item2, isFail: true);
+					FailOrSkipEvent?.Invoke(item, isFail: true);
 				}
 				return false;
 			}
@@ -105,14 +103,14 @@ namespace GarviVo.Parsers.Information.Service
 			bool result = false;
 			if (reciveObj != null && reciveObj.Count > 0)
 			{
-				foreach (object item3 in reciveObj)
+				foreach (object reply in reciveObj)
 				{
-					if (item3 is Dictionary<string, object>)
+					if (reply is Dictionary<string, object>)
 					{
 						// Success is judged only from the first dictionary in the reply. It must
 						// contain key "1", which is the temporary key given to the first inserted
 						// event.
-						if (!(item3 as Dictionary<string, object>).ContainsKey("1"))
+						if (!(reply as Dictionary<string, object>).ContainsKey("1"))
 						{
 							break;
 						}
@@ -123,9 +121,9 @@ namespace GarviVo.Parsers.Information.Service
 			}
 			if (!result)
 			{
-				foreach (CalendarEvent item4 in calendars)
+				foreach (CalendarEvent item in calendars)
 				{
-					FailOrSkipEvent?.Invoke(item4, isFail: true);
+					FailOrSkipEvent?.Invoke(item, isFail: true);
 				}
 			}
 			return result;
@@ -263,7 +261,7 @@ namespace GarviVo.Parsers.Information.Service
 
 		public List<CalendarEvent> QueryCalendar()
 		{
-			List<CalendarEvent> denders = null;
+			List<CalendarEvent> calendarEvents = null;
 			// The calendar list must be loaded first, because events are stored only under
 			// calendars already in AllCalendarsDic.
 			if (AllCalendarsDic == null || AllCalendarsDic.Count == 0)
@@ -301,13 +299,13 @@ namespace GarviVo.Parsers.Information.Service
 			}
 			try
 			{
-				denders = ConvertDictionaryToEventCalenders(AllCalendarsDic);
+				calendarEvents = ConvertDictionaryToEventCalenders(AllCalendarsDic);
 			}
 			catch (Exception ee)
 			{
 				ToolsHelper.SysLog.LogMessager.WriteInfo("Convert calendar dictionary exception:" + ee.Message);
 			}
-			return denders;
+			return calendarEvents;
 		}
 
 		public IPod devicePod
@@ -391,9 +389,9 @@ namespace GarviVo.Parsers.Information.Service
 				{
 					if (eventItems == null)
 					{
-						foreach (string dt in eventDicts.Keys)
+						foreach (string key in eventDicts.Keys)
 						{
-							ToolsHelper.SysLog.LogMessager.WriteInfo("Calendar event key:" + dt);
+							ToolsHelper.SysLog.LogMessager.WriteInfo("Calendar event key:" + key);
 						}
 					}
 					continue;
@@ -413,16 +411,16 @@ namespace GarviVo.Parsers.Information.Service
 							switch (itkey)
 							{
 							case "com.apple.syncservices.RecordEntityName":
-								ce.RecordEntityName = (string)(items[itkey] ?? ((object)""));
+								ce.RecordEntityName = (string)(items[itkey] ?? "");
 								break;
 							case "description":
-								ce.Description = (string)(items[itkey] ?? ((object)""));
+								ce.Description = (string)(items[itkey] ?? "");
 								break;
 							case "url":
-								ce.Url = (string)(items[itkey] ?? ((object)""));
+								ce.Url = (string)(items[itkey] ?? "");
 								break;
 							case "start date":
-								ce.TimeStarted = (DateTime)(items[itkey] ?? ((object)DateTime.Now));
+								ce.TimeStarted = (DateTime)(items[itkey] ?? DateTime.Now);
 								ce.TimeStarted_UTC = ce.TimeStarted;
 								// The device gives dates in UTC. The raw value is kept in the _UTC
 								// field and the shown time is moved by the device offset in
@@ -431,20 +429,20 @@ namespace GarviVo.Parsers.Information.Service
 								ce.TimeStarted = ce.TimeStarted.AddSeconds(devicePod.DeviceInfo.TimeZoneOffsetFromUTC);
 								break;
 							case "summary":
-								ce.Summary = (string)(items[itkey] ?? ((object)""));
+								ce.Summary = (string)(items[itkey] ?? "");
 								break;
 							case "location":
-								ce.Location = (string)(items[itkey] ?? ((object)""));
+								ce.Location = (string)(items[itkey] ?? "");
 								break;
 							case "end date":
-								ce.TimeEnded = (DateTime)(items[itkey] ?? ((object)DateTime.Now));
+								ce.TimeEnded = (DateTime)(items[itkey] ?? DateTime.Now);
 								ce.TimeEnded_UTC = ce.TimeEnded;
 								// The end date gets the same UTC-to-local shift as the start date.
 								ce.TimeEnded = ce.TimeEnded.AddSeconds(devicePod.DeviceInfo.TimeZoneOffsetFromUTC);
 								break;
 							case "calendar":
 							{
-								List<object> CalendarItemList = (List<object>)(items[itkey] ?? ((object)null));
+								List<object> CalendarItemList = (List<object>)items[itkey];
 								if (CalendarItemList != null)
 								{
 									foreach (string calendarKey in CalendarItemList)
@@ -456,7 +454,7 @@ namespace GarviVo.Parsers.Information.Service
 							}
 							case "com.apple.calendars.DisplayAlarm":
 							{
-								Dictionary<string, object> aDict = (Dictionary<string, object>)(items[itkey] ?? ((object)null));
+								Dictionary<string, object> aDict = (Dictionary<string, object>)items[itkey];
 								if (aDict == null)
 								{
 									continue;
@@ -474,7 +472,7 @@ namespace GarviVo.Parsers.Information.Service
 							case "com.apple.calendars.Recurrence":
 							{
 								ce.Recurrence = new Recurrent();
-								Dictionary<string, object> recurrenceDict = (items[itkey] == null) ? null : ((Dictionary<string, object>)items[itkey]);
+								Dictionary<string, object> recurrenceDict = (Dictionary<string, object>)items[itkey];
 								if (recurrenceDict != null)
 								{
 									ce.Recurrence = ConvertDictionaryToRecurrent(recurrenceDict);
@@ -587,27 +585,22 @@ namespace GarviVo.Parsers.Information.Service
 						switch (itkey)
 						{
 						case "com.apple.syncservices.RecordEntityName":
-							displayAlarm.RecordEntityName = (string)(items[itkey] ?? ((object)""));
+							displayAlarm.RecordEntityName = (string)(items[itkey] ?? "");
 							break;
 						case "description":
-							displayAlarm.Description = (string)(items[itkey] ?? ((object)""));
+							displayAlarm.Description = (string)(items[itkey] ?? "");
 							break;
 						case "triggerduration":
-							displayAlarm.TriggerDuration = (long)(items[itkey] ?? ((object)0L));
+							displayAlarm.TriggerDuration = (long)(items[itkey] ?? 0L);
 							break;
 						case "owner":
 						{
-							List<object> relateList = (List<object>)(items[itkey] ?? ((object)null));
+							List<object> relateList = (List<object>)items[itkey];
 							if (relateList != null)
 							{
+								foreach (string item in relateList)
 								{
-									// The break ends the switch after copying the owners and does
-									// not leave the key loop.
-									foreach (string item in relateList)
-									{
-										displayAlarm.Owner.Add(item);
-									}
-									break;
+									displayAlarm.Owner.Add(item);
 								}
 							}
 							break;
@@ -651,12 +644,11 @@ namespace GarviVo.Parsers.Information.Service
 
 		public Recurrent ConvertDictionaryToRecurrent(Dictionary<string, object> dictConverted)
 		{
-			Recurrent re = new Recurrent();
+			Recurrent recurrent = new Recurrent();
 			foreach (KeyValuePair<string, object> dict in dictConverted)
 			{
-				// recurrent and re are the same object, so with several entries the last key and
+				// There is one Recurrent for all entries, so with several entries the last key and
 				// values win.
-				Recurrent recurrent = re;
 				recurrent.Key = dict.Key;
 				Dictionary<string, object> items = new Dictionary<string, object>();
 				if (dict.Value != null && dict.Value is Dictionary<string, object>)
@@ -667,37 +659,34 @@ namespace GarviVo.Parsers.Information.Service
 						switch (itkey)
 						{
 						case "frequency":
-							re.Frequency = (string)(items[itkey] ?? ((object)""));
+							recurrent.Frequency = (string)(items[itkey] ?? "");
 							break;
 						case "owner":
 						{
-							List<object> relateList = (List<object>)(items[itkey] ?? ((object)null));
+							List<object> relateList = (List<object>)items[itkey];
 							if (relateList != null)
 							{
+								foreach (string item in relateList)
 								{
-									foreach (string item in relateList)
-									{
-										re.Owner.Add(item);
-									}
-									break;
+									recurrent.Owner.Add(item);
 								}
 							}
 							break;
 						}
 						case "interval":
-							re.Interval = (long)(items[itkey] ?? ((object)0L));
+							recurrent.Interval = (long)(items[itkey] ?? 0L);
 							break;
 						case "com.apple.syncservices.RecordEntityName":
-							re.RecordEntityName = (string)(items[itkey] ?? ((object)""));
+							recurrent.RecordEntityName = (string)(items[itkey] ?? "");
 							break;
 						case "until":
-							re.Until = (DateTime)(items[itkey] ?? ((object)DateTime.Now));
+							recurrent.Until = (DateTime)(items[itkey] ?? DateTime.Now);
 							break;
 						}
 					}
 				}
 			}
-			return re;
+			return recurrent;
 		}
 
 		public Dictionary<string, object> ConvertRecurrentToDictionary(Recurrent recurrent)
@@ -775,9 +764,9 @@ namespace GarviVo.Parsers.Information.Service
 						ToolsHelper.SysLog.LogMessager.WriteInfo("GetCalendarDetails: Event Count " + calenders.Count);
 					}
 				}
-				catch (Exception e2)
+				catch (Exception e)
 				{
-					ToolsHelper.SysLog.LogMessager.WriteInfo("GetCalendarDetails: Convert calendar dictionary exception:" + e2.Message);
+					ToolsHelper.SysLog.LogMessager.WriteInfo("GetCalendarDetails: Convert calendar dictionary exception:" + e.Message);
 				}
 			}
 			else
@@ -835,7 +824,7 @@ namespace GarviVo.Parsers.Information.Service
 							// Each calendar gets a container holding its own record under the
 							// Calendar entity. GetEventData later adds an Event entry to the same
 							// container.
-							calendarValues["com.apple.calendars.Calendar"] = ((item.Value != null) ? ((Dictionary<string, object>)item.Value) : null);
+							calendarValues["com.apple.calendars.Calendar"] = (Dictionary<string, object>)item.Value;
 							// Indexing instead of Add means a repeated calendar key replaces the
 							// earlier one.
 							AllCalendarsDic[item.Key] = calendarValues;
@@ -897,8 +886,8 @@ namespace GarviVo.Parsers.Information.Service
 						List<object> relatedIDs = null;
 						if (values.ContainsKey("calendar"))
 						{
-							object obj = values["calendar"];
-							if (obj != null && obj is List<object>)
+							object calendar = values["calendar"];
+							if (calendar != null && calendar is List<object>)
 							{
 								relatedIDs = (List<object>)values["calendar"];
 							}
@@ -908,13 +897,13 @@ namespace GarviVo.Parsers.Information.Service
 							continue;
 						}
 						Dictionary<string, object> keyValuePairs = null;
-						foreach (string item2 in relatedIDs)
+						foreach (string calendarKey in relatedIDs)
 						{
-							if (!AllCalendarsDic.ContainsKey(item2))
+							if (!AllCalendarsDic.ContainsKey(calendarKey))
 							{
 								continue;
 							}
-							Dictionary<string, object> valueEvents = (Dictionary<string, object>)AllCalendarsDic[item2];
+							Dictionary<string, object> valueEvents = (Dictionary<string, object>)AllCalendarsDic[calendarKey];
 							if (valueEvents.ContainsKey(entityName))
 							{
 								keyValuePairs = (Dictionary<string, object>)valueEvents[entityName];
@@ -936,36 +925,36 @@ namespace GarviVo.Parsers.Information.Service
 								continue;
 							}
 							Dictionary<string, object> dics = (Dictionary<string, object>)AllCalendarsDic[target];
-							Dictionary<string, object> obj3 = null;
+							Dictionary<string, object> events = null;
 							try
 							{
 								if (dics.ContainsKey("com.apple.calendars.Event"))
 								{
-									obj3 = (Dictionary<string, object>)dics["com.apple.calendars.Event"];
+									events = (Dictionary<string, object>)dics["com.apple.calendars.Event"];
 								}
 							}
 							catch (Exception)
 							{
-								obj3 = null;
+								events = null;
 							}
-							if (obj3 == null)
+							if (events == null)
 							{
 								continue;
 							}
 							List<string> listKeys = new List<string>();
-							foreach (KeyValuePair<string, object> o2 in obj3)
+							foreach (KeyValuePair<string, object> pair in events)
 							{
-								listKeys.Add(o2.Key);
+								listKeys.Add(pair.Key);
 							}
-							foreach (string it in listKeys)
+							foreach (string eventKey in listKeys)
 							{
 								Dictionary<string, object> Eventdics = null;
-								if (obj3.ContainsKey(it))
+								if (events.ContainsKey(eventKey))
 								{
-									Eventdics = (Dictionary<string, object>)obj3[it];
+									Eventdics = (Dictionary<string, object>)events[eventKey];
 								}
 								// A record is attached only to the events its owner list names.
-								if (Eventdics == null || !(values.ContainsKey(ITEM_OWNER_KEY) && values[ITEM_OWNER_KEY] is List<object> owners && owners.Contains(it)))
+								if (Eventdics == null || !(values.ContainsKey(ITEM_OWNER_KEY) && values[ITEM_OWNER_KEY] is List<object> owners && owners.Contains(eventKey)))
 								{
 									continue;
 								}
@@ -983,9 +972,9 @@ namespace GarviVo.Parsers.Information.Service
 								}
 								else
 								{
-									Dictionary<string, object> alarmDic2 = new Dictionary<string, object>();
-									alarmDic2.Add(item.Key, keyValues[item.Key]);
-									Eventdics.Add(entityName, alarmDic2);
+									Dictionary<string, object> newAlarmDic = new Dictionary<string, object>();
+									newAlarmDic.Add(item.Key, keyValues[item.Key]);
+									Eventdics.Add(entityName, newAlarmDic);
 								}
 							}
 							listKeys.Clear();
