@@ -55,27 +55,27 @@ namespace GarviVo.Parsers.Photo
                 {
                     StringBuilder queryMax = new StringBuilder();
 
-                    string tempFilter = "";
-                    string tempFilter2 = "";
+                    string albumColumn = "";
+                    string assetColumn = "";
                     if (IsHight)
                     {
                         if (IsNewHight)
                         {
-                            tempFilter = "Z_17ALBUMS";
-                            tempFilter2 = "Z_24ASSETS";
+                            albumColumn = "Z_17ALBUMS";
+                            assetColumn = "Z_24ASSETS";
                             queryMax.Append("SELECT Z_17ALBUMS,Z_24ASSETS FROM Z_17ASSETS WHERE Z_17ALBUMS=");
                         }
                         else
                         {
-                            tempFilter = "Z_16ALBUMS";
-                            tempFilter2 = "Z_23ASSETS";
+                            albumColumn = "Z_16ALBUMS";
+                            assetColumn = "Z_23ASSETS";
                             queryMax.Append("SELECT Z_16ALBUMS,Z_23ASSETS FROM Z_16ASSETS WHERE Z_16ALBUMS=");
                         }
                     }
                     else
                     {
-                        tempFilter = "Z_11ALBUMS";
-                        tempFilter2 = "Z_17ASSETS";
+                        albumColumn = "Z_11ALBUMS";
+                        assetColumn = "Z_17ASSETS";
                         queryMax.Append("SELECT Z_11ALBUMS,Z_17ASSETS FROM Z_11ASSETS WHERE Z_11ALBUMS=");
                     }
 
@@ -95,13 +95,13 @@ namespace GarviVo.Parsers.Photo
                                 {
                                     Photo photo = new Photo();
                                     
-                                    if (queryMaxReader[tempFilter] != DBNull.Value)
+                                    if (queryMaxReader[albumColumn] != DBNull.Value)
                                     {
-                                        int temp = System.Convert.ToInt32(queryMaxReader[tempFilter]);
+                                        int temp = System.Convert.ToInt32(queryMaxReader[albumColumn]);
                                     }
                                     // A missing asset key becomes 0. Its detail query then matches
                                     // no row, and the photo keeps default values.
-                                    photo.Z_key = queryMaxReader[tempFilter2] != DBNull.Value ? System.Convert.ToInt32(queryMaxReader[tempFilter2]) : 0;
+                                    photo.Z_key = queryMaxReader[assetColumn] != DBNull.Value ? System.Convert.ToInt32(queryMaxReader[assetColumn]) : 0;
 
                                     cameraRollKeys.Add(photo);
                                 }
@@ -744,23 +744,23 @@ namespace GarviVo.Parsers.Photo
             queryAlbumPhotosSql.Append("b.ZEMBEDDEDTHUMBNAILWIDTH,b.ZORIGINALORIENTATION,a.ZDIRECTORY,a.ZFILENAME,");
             queryAlbumPhotosSql.Append("b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,a.Z_PK,a.ZUUID,a.ZKINDSUBTYPE,b.ZORIGINALFILENAME ");
             queryAlbumPhotosSql.Append("FROM ZGENERICASSET a LEFT OUTER JOIN ZADDITIONALASSETATTRIBUTES b ");
-            string tempFilter = "";
+            string albumFilter = "";
             if (IsHight)
             {
                 if (IsNewHight)
                 {
-                    tempFilter = "Z_17ALBUMS=";
+                    albumFilter = "Z_17ALBUMS=";
                     queryAlbumPhotosSql.Append("WHERE a.ZADDITIONALATTRIBUTES==b.Z_PK AND a.Z_PK NOT IN (SELECT Z_24ASSETS FROM Z_17ASSETS");
                 }
                 else
                 {
-                    tempFilter = "Z_16ALBUMS=";
+                    albumFilter = "Z_16ALBUMS=";
                     queryAlbumPhotosSql.Append("WHERE a.ZADDITIONALATTRIBUTES==b.Z_PK AND a.Z_PK NOT IN (SELECT Z_23ASSETS FROM Z_16ASSETS");
                 }
             }
             else
             {
-                tempFilter = "Z_11ALBUMS=";
+                albumFilter = "Z_11ALBUMS=";
                 queryAlbumPhotosSql.Append("WHERE a.ZADDITIONALATTRIBUTES==b.Z_PK AND a.Z_PK NOT IN (SELECT Z_17ASSETS FROM Z_11ASSETS");
             }
             // Example: CrKey 5 and PsKey 0 give "...NOT IN (SELECT ... WHERE Z_11ALBUMS=5) AND
@@ -771,7 +771,7 @@ namespace GarviVo.Parsers.Photo
                 queryAlbumPhotosSql.Append(" WHERE ");
                 if (CrKey > 0)
                 {
-                    queryAlbumPhotosSql.Append(tempFilter);
+                    queryAlbumPhotosSql.Append(albumFilter);
                     queryAlbumPhotosSql.Append(CrKey);
 
                     if (PsKey > 0)
@@ -782,7 +782,7 @@ namespace GarviVo.Parsers.Photo
 
                 if (PsKey > 0)
                 {
-                    queryAlbumPhotosSql.Append(tempFilter);
+                    queryAlbumPhotosSql.Append(albumFilter);
                     queryAlbumPhotosSql.Append(PsKey);
                 }
             }

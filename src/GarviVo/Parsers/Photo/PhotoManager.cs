@@ -141,8 +141,8 @@ namespace GarviVo.Parsers.Photo
                                 // 8 hours: 0 gives 2001-01-01 08:00 and 86400 gives 2001-01-02
                                 // 08:00.
                                 DateTime iosTime = new DateTime(2001, 1, 1, 8, 0, 0);
-                                double d = reader.GetDouble(1);
-                                DateTime windowsTime = iosTime.AddSeconds(d);
+                                double capturedSeconds = reader.GetDouble(1);
+                                DateTime windowsTime = iosTime.AddSeconds(capturedSeconds);
                                 string dateTimeTitle = windowsTime.ToString("yyyy-MM-dd HH:mm");
                                 photoAlbum.Title = dateTimeTitle;
                                 // Every burst album gets kind -4, so SetAlbumType types it as
@@ -829,15 +829,14 @@ namespace GarviVo.Parsers.Photo
                     photo.AlbumTitle = photoAlbum.Title;
                     photo.AlbumType = photoAlbum.AlbumType;
                 }
-                decimal d = reader.GetDecimal(1);
-                photo.CreateDate = d;
+                photo.CreateDate = reader.GetDecimal(1);
                 photo.CreateTime = GetDate(photo.CreateDate);
                 try
                 {
                     // In queries with no ZKIND in column 2 (bursts, panoramas), that column holds
                     // a file name. The exception is swallowed and PhotoType keeps its default.
-                    int i = reader.GetInt32(2);
-                    if (i == 1)
+                    int kind = reader.GetInt32(2);
+                    if (kind == 1)
                     {
                         photo.IsVideo = true;
 
@@ -923,8 +922,7 @@ namespace GarviVo.Parsers.Photo
                 photo.AlbumTitle = photoAlbum.Title;
                 photo.AlbumType = photoAlbum.AlbumType;
 
-                decimal d = reader.GetDecimal(2);
-                photo.CreateTime = GetDate(d);
+                photo.CreateTime = GetDate(reader.GetDecimal(2));
                 photo.FileName = DBNull.Value == reader["filename"] ? "" : (string)reader["filename"];
                 photo.FilePath = "/" + photo.Directory + "/" + photo.FileName;
                 photo.OriginalWidth = reader["width"] != DBNull.Value ? (long)reader["width"] : 0;
