@@ -126,7 +126,7 @@ namespace GarviVo.Parsers.Photo
                         foreach (Photo photo in photolist)
                         {
                             SelectZGENERICASSETSql = sqlCommand.ToString() + photo.Z_key;
-                            SQLiteDateReaderPhotos(photo, SelectZGENERICASSETSql);
+                            ReadPhotoData(photo, SelectZGENERICASSETSql);
                             photoAlbum.AllPhotoList.Add(photo);
                         }
                     }
@@ -431,10 +431,10 @@ namespace GarviVo.Parsers.Photo
                                 photo.PhotoAlbumType = PhotoAlbumType.PhotoStream;
                                 photo.AlbumTitle = "Photo Stream";
 
-                                // VoluationDate reads columns by index 2 and 3, so ZDATECREATED
+                                // AssignPhotoData reads columns by index 2 and 3, so ZDATECREATED
                                 // and ZMODIFICATIONDATE must stay third and fourth in every SELECT
                                 // passed to it.
-                                VoluationDate(photo, reader);
+                                AssignPhotoData(photo, reader);
                                 album.AddPhoto(photo);
                             }
                         }
@@ -525,7 +525,7 @@ namespace GarviVo.Parsers.Photo
             if (albumlist != null && albumlist.Count > 0)
             {
                 //从ZGENERICASSET获取key
-                List<PhotoAlbum> temppalist = new List<PhotoAlbum>();
+                List<PhotoAlbum> tempAlbumList = new List<PhotoAlbum>();
                 StringBuilder sqlCommand = new StringBuilder();
                 string SelectZGENERICASSETkeySql;
                 // First pass: collect photo keys per album. Second pass below: fill in each
@@ -581,7 +581,7 @@ namespace GarviVo.Parsers.Photo
                     catch (Exception exception)
                     {
                         SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", exception.StackTrace, exception.Message), SysLog.LogMessager.LogMessageType.Error);
-                        temppalist.Clear();
+                        tempAlbumList.Clear();
                         // Any failure while reading one album's links discards every album,
                         // including those already read. The camera roll fallback below then adds
                         // an empty camera roll.
@@ -607,7 +607,7 @@ namespace GarviVo.Parsers.Photo
                                 // A failure on one photo is logged, and that photo stays in the
                                 // album with only its key and album fields set.
                                 SelectZGENERICASSETkeySql = SelectZGENERICASSETSql.ToString() + photo.Z_key;
-                                SQLiteDateReaderPhotos(photo, SelectZGENERICASSETkeySql);
+                                ReadPhotoData(photo, SelectZGENERICASSETkeySql);
                             }catch (Exception exception)
                             {
                                 SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", exception.StackTrace, exception.Message), SysLog.LogMessager.LogMessageType.Error);
@@ -642,7 +642,7 @@ namespace GarviVo.Parsers.Photo
         /// </summary>
         /// <param name="SelectZGENERICASSETSql"></param>
         /// <param name="photo"></param>
-        private void SQLiteDateReaderPhotos(Photo photo, string SelectZGENERICASSETSql)
+        private void ReadPhotoData(Photo photo, string SelectZGENERICASSETSql)
         {
             // Each key query returns at most one row. If several matched, later rows would
             // overwrite earlier values on the same photo.
@@ -654,7 +654,7 @@ namespace GarviVo.Parsers.Photo
                     {
                         while (innerreader.Read())
                         {
-                            VoluationDate(photo, innerreader);
+                            AssignPhotoData(photo, innerreader);
                         }
                     }
                 }
@@ -754,7 +754,7 @@ namespace GarviVo.Parsers.Photo
                             photo.RotationOrientation = 1;
                             photo.PhotoAlbumType = PhotoAlbumType.All;
                             photo.AlbumTitle = "Photo Library";
-                            VoluationDate(photo, reader);
+                            AssignPhotoData(photo, reader);
                             PhotoLibrarylist.Add(photo);
                         }
                     }
@@ -801,7 +801,7 @@ namespace GarviVo.Parsers.Photo
         /// </summary>
         /// <param name="photo"></param>
         /// <param name="reader"></param>
-        private void VoluationDate(Photo photo,SQLiteDataReader reader)
+        private void AssignPhotoData(Photo photo,SQLiteDataReader reader)
         {
             try
             {
@@ -812,17 +812,17 @@ namespace GarviVo.Parsers.Photo
                 decimal capturetime = reader.GetDecimal(2);
                 photo.CaptureTimeString = GetDate(capturetime);
                 //获取 CaptureTime
-                decimal sMsmallconstant = reader.GetDecimal(3);
-                photo.CaptureTime = Convert.ToDouble(sMsmallconstant);
-                string valuelength = sMsmallconstant.ToString();
+                decimal modificationTime = reader.GetDecimal(3);
+                photo.CaptureTime = Convert.ToDouble(modificationTime);
+                string valuelength = modificationTime.ToString();
                 // The folder name is set only when the value's text is longer than 2 characters.
                 // Example: 123.6 rounds to 124, and 124 % 100 gives "24".
                 if (valuelength.Length > 2)
                 {
                     //小数 转整数
-                    photo.ThmbForderName = string.Format("{0:D2}", (int)Math.Round(sMsmallconstant) % 100);
+                    photo.ThmbForderName = string.Format("{0:D2}", (int)Math.Round(modificationTime) % 100);
                 }
-                photo.RecordModDateString = GetDate(sMsmallconstant);
+                photo.RecordModDateString = GetDate(modificationTime);
             }
             catch (Exception exception)
             {
@@ -1013,7 +1013,7 @@ namespace GarviVo.Parsers.Photo
                                 Photo photo = new Photo();
                                 photo.Z_key = reader["Z_PK"] != DBNull.Value ? Convert.ToInt32(reader["Z_PK"]) : 0;
                                 photo.RotationOrientation = 1;
-                                VoluationDate(photo, reader);
+                                AssignPhotoData(photo, reader);
                                 photolist.Add(photo);
                             }
                         }
@@ -1154,7 +1154,7 @@ namespace GarviVo.Parsers.Photo
                                     Photo photo = new Photo();
                                     photo.Z_key = reader["Z_PK"] != DBNull.Value ? Convert.ToInt32(reader["Z_PK"]) : 0;
                                     photo.RotationOrientation = 1;
-                                    VoluationDate(photo, reader);
+                                    AssignPhotoData(photo, reader);
                                     PhotoAlbumItem.AddPhoto(photo);
                                 }
                             }

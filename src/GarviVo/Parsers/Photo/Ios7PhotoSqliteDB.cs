@@ -125,7 +125,7 @@ namespace GarviVo.Parsers.Photo
                         foreach (Photo key in cameraRollKeys)
                         {
                             string selectZGENERICASSETSql = queryZGENERICASSETSql.ToString() + key.Z_key;
-                            SQLiteDateReaderPhotos(key, selectZGENERICASSETSql);
+                            ReadPhotoData(key, selectZGENERICASSETSql);
                             photoAlbum.AllPhotoList.Add(key);
                         }
                     }
@@ -404,11 +404,11 @@ namespace GarviVo.Parsers.Photo
             // the empty album.
             if (photoStreamKey > 0)
             {
-                StringBuilder tmsapshotQuerySql = new StringBuilder();
-                tmsapshotQuerySql.Append("select a.ZSAVEDASSETTYPE,a.ZTHUMBNAILINDEX,a.ZDATECREATED,a.ZMODIFICATIONDATE,a.ZUNIFORMTYPEIDENTIFIER,");
-                tmsapshotQuerySql.Append("b.ZEMBEDDEDTHUMBNAILHEIGHT,b.ZEMBEDDEDTHUMBNAILLENGTH,b.ZEMBEDDEDTHUMBNAILOFFSET,");
-                tmsapshotQuerySql.Append("b.ZEMBEDDEDTHUMBNAILWIDTH,b.ZORIGINALORIENTATION,a.ZDIRECTORY,a.ZFILENAME,");
-                tmsapshotQuerySql.Append("b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,a.Z_PK,a.ZUUID,a.ZKINDSUBTYPE,b.ZORIGINALFILENAME from ZGENERICASSET AS a,ZADDITIONALASSETATTRIBUTES as b WHERE a.ZADDITIONALATTRIBUTES==b.Z_PK ");
+                StringBuilder streamPhotosQuerySql = new StringBuilder();
+                streamPhotosQuerySql.Append("select a.ZSAVEDASSETTYPE,a.ZTHUMBNAILINDEX,a.ZDATECREATED,a.ZMODIFICATIONDATE,a.ZUNIFORMTYPEIDENTIFIER,");
+                streamPhotosQuerySql.Append("b.ZEMBEDDEDTHUMBNAILHEIGHT,b.ZEMBEDDEDTHUMBNAILLENGTH,b.ZEMBEDDEDTHUMBNAILOFFSET,");
+                streamPhotosQuerySql.Append("b.ZEMBEDDEDTHUMBNAILWIDTH,b.ZORIGINALORIENTATION,a.ZDIRECTORY,a.ZFILENAME,");
+                streamPhotosQuerySql.Append("b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,a.Z_PK,a.ZUUID,a.ZKINDSUBTYPE,b.ZORIGINALFILENAME from ZGENERICASSET AS a,ZADDITIONALASSETATTRIBUTES as b WHERE a.ZADDITIONALATTRIBUTES==b.Z_PK ");
                 // The name of the album-to-asset join table and its columns depend on the database
                 // schema version reported by IsHight and IsNewHight. Each branch's table, album
                 // column and asset column must stay together.
@@ -416,20 +416,20 @@ namespace GarviVo.Parsers.Photo
                 {
                     if (IsNewHight)
                     {
-                        tmsapshotQuerySql.Append("AND a.Z_PK IN (SELECT Z_24ASSETS FROM Z_17ASSETS WHERE Z_17ALBUMS=");
+                        streamPhotosQuerySql.Append("AND a.Z_PK IN (SELECT Z_24ASSETS FROM Z_17ASSETS WHERE Z_17ALBUMS=");
                     }
                     else
                     {
-                        tmsapshotQuerySql.Append("AND a.Z_PK IN (SELECT Z_23ASSETS FROM Z_16ASSETS WHERE Z_16ALBUMS=");
+                        streamPhotosQuerySql.Append("AND a.Z_PK IN (SELECT Z_23ASSETS FROM Z_16ASSETS WHERE Z_16ALBUMS=");
                     }
                 }
                 else
                 {
-                    tmsapshotQuerySql.Append("AND a.Z_PK IN (SELECT Z_17ASSETS FROM Z_11ASSETS WHERE Z_11ALBUMS=");
+                    streamPhotosQuerySql.Append("AND a.Z_PK IN (SELECT Z_17ASSETS FROM Z_11ASSETS WHERE Z_11ALBUMS=");
                 }
-                tmsapshotQuerySql.Append(photoStreamKey);
-                tmsapshotQuerySql.Append(")");
-                using (SQLiteCommand queryAlbumComm = new SQLiteCommand(tmsapshotQuerySql.ToString(), _photoLibraryConnection))
+                streamPhotosQuerySql.Append(photoStreamKey);
+                streamPhotosQuerySql.Append(")");
+                using (SQLiteCommand queryAlbumComm = new SQLiteCommand(streamPhotosQuerySql.ToString(), _photoLibraryConnection))
                 {
                     using (SQLiteDataReader queryAlbumReader = queryAlbumComm.ExecuteReader())
                     {
@@ -443,7 +443,7 @@ namespace GarviVo.Parsers.Photo
                                 photo.RotationOrientation = 1;
                                 photo.PhotoAlbumType = PhotoAlbumType.PhotoStream;
                                 photo.AlbumTitle = "Photo Stream";
-                                VoluationDate(photo, queryAlbumReader);
+                                AssignPhotoData(photo, queryAlbumReader);
                                 
                                 PhotoStream.AddPhoto(photo);
                             }
@@ -655,7 +655,7 @@ namespace GarviVo.Parsers.Photo
                             try
                             {
                                 string selectZGENERICASSETSql = queryZGENERICASSETSql.ToString() + p.Z_key;
-                                SQLiteDateReaderPhotos(p, selectZGENERICASSETSql);
+                                ReadPhotoData(p, selectZGENERICASSETSql);
                             }
                             catch (Exception ex)
                             {
@@ -673,12 +673,12 @@ namespace GarviVo.Parsers.Photo
                 // at least one album being present.
                 if ((albumlist == null) || (albumlist.Count == 0))
                 {
-                    PhotoAlbum temppPotoAlbum = new PhotoAlbum();
-                    temppPotoAlbum.Key = 0;
-                    temppPotoAlbum.Kind = 1000;
-                    temppPotoAlbum.Type = PhotoAlbumType.CameraRoll;
-                    temppPotoAlbum.Title = PhotoAlbumType.CameraRoll.ToString();
-                    albumlist.Add(temppPotoAlbum);
+                    PhotoAlbum cameraRollAlbum = new PhotoAlbum();
+                    cameraRollAlbum.Key = 0;
+                    cameraRollAlbum.Kind = 1000;
+                    cameraRollAlbum.Type = PhotoAlbumType.CameraRoll;
+                    cameraRollAlbum.Title = PhotoAlbumType.CameraRoll.ToString();
+                    albumlist.Add(cameraRollAlbum);
                 }
             }
         }
@@ -687,7 +687,7 @@ namespace GarviVo.Parsers.Photo
         /// Fills one photo from its detail query. If the query returns no row, the photo is left
         /// with only its key.
         /// </summary>
-        private void SQLiteDateReaderPhotos(Photo photo, string SelectZGENERICASSETSql)
+        private void ReadPhotoData(Photo photo, string SelectZGENERICASSETSql)
         {
 
             using (SQLiteCommand selectZGENERICASSETAlbumComm = new SQLiteCommand(SelectZGENERICASSETSql, _photoLibraryConnection))
@@ -698,7 +698,7 @@ namespace GarviVo.Parsers.Photo
                     {
                         while (selectZGENERICASSETAlbumReader.Read())
                         {
-                            VoluationDate(photo, selectZGENERICASSETAlbumReader);
+                            AssignPhotoData(photo, selectZGENERICASSETAlbumReader);
                         }
                     }
                 }
@@ -808,7 +808,7 @@ namespace GarviVo.Parsers.Photo
                             photo.AlbumTitle = "Photo Library";
 
 
-                            VoluationDate(photo, queryAlbumPhotosReader);
+                            AssignPhotoData(photo, queryAlbumPhotosReader);
                             photoList.Add(photo);
                         }
                     }
@@ -855,7 +855,7 @@ namespace GarviVo.Parsers.Photo
             {
                 wherefilter = ",ZAVALANCHEUUID";//ZAVALANCHEUUID
             }
-            // The first five columns must keep their order, because VoluationDate reads the two
+            // The first five columns must keep their order, because AssignPhotoData reads the two
             // dates by position.
             string queryAlbumPhotosSql = string.Format(@"SELECT a.ZSAVEDASSETTYPE,a.ZTHUMBNAILINDEX,a.ZDATECREATED,a.ZMODIFICATIONDATE,a.ZUNIFORMTYPEIDENTIFIER,b.ZEMBEDDEDTHUMBNAILHEIGHT,b.ZEMBEDDEDTHUMBNAILLENGTH,b.ZEMBEDDEDTHUMBNAILOFFSET,b.ZEMBEDDEDTHUMBNAILWIDTH,b.ZORIGINALORIENTATION,a.ZDIRECTORY,a.ZFILENAME,
                                 b.ZORIGINALFILESIZE,b.ZORIGINALHEIGHT,b.ZORIGINALWIDTH,a.Z_PK,a.ZUUID,a.ZKINDSUBTYPE,b.ZORIGINALFILENAME" + wherefilter + @"
@@ -880,7 +880,7 @@ namespace GarviVo.Parsers.Photo
                         photo.AlbumTitle = "Photo Library";
 
 
-                        VoluationDate(photo, queryAlbumPhotosReader);
+                        AssignPhotoData(photo, queryAlbumPhotosReader);
                         photoList.Add(photo);
                     }
                 }
@@ -913,7 +913,7 @@ namespace GarviVo.Parsers.Photo
             return resultString;
         }
 
-        private void VoluationDate(Photo photo, SQLiteDataReader reader)
+        private void AssignPhotoData(Photo photo, SQLiteDataReader reader)
         {
             // Dates are read in their own try block. A bad date is logged without stopping the
             // file, size, thumbnail and UUID fields below from being filled.
@@ -1165,7 +1165,7 @@ namespace GarviVo.Parsers.Photo
                                 photo.RotationOrientation = 1;
 
 
-                                VoluationDate(photo, queryAlbumPhotosReader);
+                                AssignPhotoData(photo, queryAlbumPhotosReader);
                                 result.Add(photo);
                             }
                         }
@@ -1335,7 +1335,7 @@ namespace GarviVo.Parsers.Photo
                                     photo.Z_key = queryAlbumPhotosReader["Z_PK"] != DBNull.Value ? System.Convert.ToInt32(queryAlbumPhotosReader["Z_PK"]) : 0;
                                     
                                     photo.RotationOrientation = 1;
-                                    VoluationDate(photo, queryAlbumPhotosReader);
+                                    AssignPhotoData(photo, queryAlbumPhotosReader);
                                     PhotoAlbumItem.AddPhoto(photo);
                                 }
                             }

@@ -70,18 +70,18 @@ namespace GarviVo.Parsers.Photo
 				else
 				{
 				    IPod iPod = CIPodManager.getInstence().GetCIPodByKey(serialNumber);
-					PhotoDataAccess pda = new PhotoDataAccess();
+					PhotoDataAccess dataAccess = new PhotoDataAccess();
                     // Errors from each device's loader are forwarded through this class's own
                     // event, so listeners subscribe once for all devices.
-                    pda.PhotoDBErrorMsgEvent+=new PhotoDataAccess.PhotoDBErrorMsgHandler(PhotoDataAccess_PhotoDBErrorMsgEvent);
-					pda.LoadDevicePhotoData(iPod);
+                    dataAccess.PhotoDBErrorMsgEvent+=new PhotoDataAccess.PhotoDBErrorMsgHandler(PhotoDataAccess_PhotoDBErrorMsgEvent);
+					dataAccess.LoadDevicePhotoData(iPod);
                     ToolsHelper.SysLog.LogMessager.WriteInfo(string.Format("Start load ({0}) device photo.", serialNumber));
 					// Re-checked under the same lock, so a serial number is added only once.
 					if (!CachesPhotoData.ContainsKey(serialNumber))
 					{
-						CachesPhotoData.Add(serialNumber, pda);
+						CachesPhotoData.Add(serialNumber, dataAccess);
 					}
-					photoDataAccess = pda;
+					photoDataAccess = dataAccess;
 					
 				}
 			}

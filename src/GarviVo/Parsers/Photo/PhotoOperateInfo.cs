@@ -273,9 +273,9 @@ namespace GarviVo.Parsers.Photo
             // The lookup uses the device serial number, so a value stored under "DefKey" is never
             // returned here. The result is -1000 when there is no device, no device info, an empty
             // serial, or no stored entry.
-            var sn = _currentIpod == null || _currentIpod.DeviceInfo == null ? "" : _currentIpod.DeviceInfo.SerialNumber;
-            if (!string.IsNullOrEmpty(sn) && _defAddAlbumKeyDic.ContainsKey(sn))
-                result = _defAddAlbumKeyDic[sn];
+            var serialNumber = _currentIpod == null || _currentIpod.DeviceInfo == null ? "" : _currentIpod.DeviceInfo.SerialNumber;
+            if (!string.IsNullOrEmpty(serialNumber) && _defAddAlbumKeyDic.ContainsKey(serialNumber))
+                result = _defAddAlbumKeyDic[serialNumber];
             return result;
         }
 
