@@ -224,42 +224,42 @@ namespace GarviVo.Transfer.MediaTrans
                                 base.pod.FileSystem.FileCopyProgress += new FileCopyProgressHandler(this.OnFileCopyProgress);
                                 for (int i = 0; i < iCount; i++)
                                 {
-                                    Track Track2 = CompletedTracks[i];
+                                    Track completedTrack = CompletedTracks[i];
                                     string extenedName = "";
                                     // Once the transfer is cancelled, the remaining tracks are
                                     // recorded as ignored instead of being copied.
                                     if (!base.threadBreak)
                                     {
                                         base.CurrentItem = i + 1;
-                                        extenedName = Path.GetExtension(Track2.FilePath);
-                                        FromFileName = Track2.Title + extenedName;
+                                        extenedName = Path.GetExtension(completedTrack.FilePath);
+                                        FromFileName = completedTrack.Title + extenedName;
                                         base.OnFileProgressMessageEvent("MSG_COM_Copying_File", new object[] { FromFileName });
                                         base.OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", new object[] { base.CurrentItem.ToString(), base.TotalItem.ToString() });
                                         try
                                         {
-                                            base.pod.FileSystem.CopyFileDeviceBetween(Track2.SrcFilePath, Track2.FilePath, this.spod.DriveLetter, base.pod.DriveLetter, this.spod.FileSystem.GetProvider());
+                                            base.pod.FileSystem.CopyFileDeviceBetween(completedTrack.SrcFilePath, completedTrack.FilePath, this.spod.DriveLetter, base.pod.DriveLetter, this.spod.FileSystem.GetProvider());
                                             // FileIsExist records whether the file is actually
                                             // present on the target after the copy.
-                                            if (base.pod.FileSystem.FileExists(Path.Combine(base.pod.FileSystem.DriveLetter, Track2.FilePath)))
+                                            if (base.pod.FileSystem.FileExists(Path.Combine(base.pod.FileSystem.DriveLetter, completedTrack.FilePath)))
                                             {
-                                                Track2.FileIsExist = true;
+                                                completedTrack.FileIsExist = true;
                                             }
                                             else
                                             {
-                                                Track2.FileIsExist = false;
+                                                completedTrack.FileIsExist = false;
                                             }
                                             base.successCount++;
                                             this.ResultList.MediaSuccessCount++;
                                             this.ResultList.RecordReult(FromFileName, ResultTypeEnum.Success, "MSG_TranResult_Success", null);
                                         }
-                                        catch (Exception ex2)
+                                        catch (Exception ex)
                                         {
                                             // The uncopied remainder of the failed file is removed
                                             // from the total size so overall progress stays
                                             // consistent. For example, an 8 MB file that failed
                                             // after 3 MB reduces the total by 5 MB.
                                             base.transTotalSize -= base.currentFileSize - base.currentFileCopidSize;
-                                            LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex2.StackTrace, ex2.Message), LogMessager.LogMessageType.Error);
+                                            LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                                             base.OnProgressPopupEvent("MSG_COM_Transfer_Failed", ErrorLevelEnum.Remind, new object[] { FromFileName });
                                             base.faildCount++;
                                             this.ResultList.MediaFaildCount++;
@@ -268,8 +268,8 @@ namespace GarviVo.Transfer.MediaTrans
                                         continue;
                                     }
                                     base.ignoreCount++;
-                                    extenedName = Path.GetExtension(Track2.FilePath);
-                                    FromFileName = Track2.Title + extenedName;
+                                    extenedName = Path.GetExtension(completedTrack.FilePath);
+                                    FromFileName = completedTrack.Title + extenedName;
                                     this.ResultList.MediaIgnoreCount++;
                                     this.ResultList.RecordReult(FromFileName, ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled", null);
                                 }
@@ -510,25 +510,25 @@ namespace GarviVo.Transfer.MediaTrans
                 IsOutofSpace = true;
                 return false;
             }
-            catch (TrackAlreadyExistsException ex2)
+            catch (TrackAlreadyExistsException ex)
             {
                 base.exsitCount++;
                 this.ResultList.MediaExsitCount += 1;
                 this.ResultList.RecordReult(item.Title + extenedName, ResultTypeEnum.Exist, "MSG_TranResult_Skiped_Existed", null);
                 base.transTotalSize -= base.currentFileSize;
-                base.OnProgressTextBoxEvent(ex2.MessageId, ex2.MsgParas);
+                base.OnProgressTextBoxEvent(ex.MessageId, ex.MsgParas);
                 // A duplicate still returns the existing target track, so playlist membership can
                 // be added for it.
-                track = ex2.ExistingTrack;
+                track = ex.ExistingTrack;
                 return true;
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
                 base.faildCount++;
                 this.ResultList.MediaFaildCount += 1;
                 this.ResultList.RecordReult(item.Title + extenedName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
                 base.transTotalSize -= base.currentFileSize;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex3.StackTrace, ex3.Message), LogMessager.LogMessageType.Error);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                 // An unknown error skips only this item, and track stays null.
                 return true;
             }

@@ -228,8 +228,7 @@ namespace GarviVo.Transfer.MediaTrans
 		/// </summary>
 		private bool CopyiBookFileDeviceBetween(Track iBookTrack)
 		{
-			object o = spod.FileSystem.GetProvider();
-			IPhoneConnector.IPhone iPhoneHandle = o != null ? (IPhoneConnector.IPhone)o : null;
+			IPhoneConnector.IPhone iPhoneHandle = (IPhoneConnector.IPhone)spod.FileSystem.GetProvider();
 			if (iPhoneHandle != null)
 			{
 				if (iBookTrack.MediaType == MediaType.PDFBooks)
@@ -461,8 +460,7 @@ namespace GarviVo.Transfer.MediaTrans
             uint Size = 0;
             if (!string.IsNullOrEmpty(BookPath) && this.spod.FileSystem.FileExists(BookPath))
             {
-                object o = spod.FileSystem.GetProvider();
-                IPhoneConnector.IPhone iPhoneHandle = o != null ? (IPhoneConnector.IPhone)o : null;
+                IPhoneConnector.IPhone iPhoneHandle = (IPhoneConnector.IPhone)spod.FileSystem.GetProvider();
                 if (iPhoneHandle != null)
                 {
                     if (this.spod.FileSystem.DirectoryExists(BookPath))//epub
@@ -510,37 +508,35 @@ namespace GarviVo.Transfer.MediaTrans
 
         private void AddiBookInfoToPlist(ref Dictionary<string, object> GlobaliBookPlistDic, Track trackItem)
         {
-            object value = GlobaliBookPlistDic["Books"];
-            List<object> list = (List<object>)value;
-            Dictionary<string, object> dictionary1 = new Dictionary<string, object>();
-            dictionary1.Add("Name", trackItem.Title);
-            dictionary1.Add("Artist", trackItem.Artist);
-            dictionary1.Add("Album", trackItem.Title);
-            dictionary1.Add("Genre", trackItem.Genre);
-            dictionary1.Add("Has Artwork", true);
-            dictionary1.Add("Kind", "ebook");
+            List<object> list = (List<object>)GlobaliBookPlistDic["Books"];
+            Dictionary<string, object> bookInfo = new Dictionary<string, object>();
+            bookInfo.Add("Name", trackItem.Title);
+            bookInfo.Add("Artist", trackItem.Artist);
+            bookInfo.Add("Album", trackItem.Title);
+            bookInfo.Add("Genre", trackItem.Genre);
+            bookInfo.Add("Has Artwork", true);
+            bookInfo.Add("Kind", "ebook");
             // The Path must match nTrack.BookFileName, which is the title plus ".epub".
-            dictionary1.Add("Path", trackItem.Title + ".epub");
+            bookInfo.Add("Path", trackItem.Title + ".epub");
             // The Persistent ID is the database id in uppercase hexadecimal; for example 255 gives
             // "FF".
-            dictionary1.Add("Persistent ID", trackItem.DBId.ToString("X").ToString());
-            list.Add(dictionary1);
+            bookInfo.Add("Persistent ID", trackItem.DBId.ToString("X"));
+            list.Add(bookInfo);
         }
 
         private static void AddPdfiBookInfoToPlist(ref Dictionary<string, object> GlobaliBookPlistDic, Track trackItem)
         {
-            object value = GlobaliBookPlistDic["Books"];
-            List<object> list = (List<object>)value;
-            Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
-            dictionary2.Add("Name", trackItem.Title);
-            dictionary2.Add("Persistent ID", trackItem.DBId.ToString("X").ToString());
-            dictionary2.Add("Has Artwork", false);
-            dictionary2.Add("Kind", "unknown");
-            dictionary2.Add("Is Protected", false);
-            dictionary2.Add("Path", trackItem.Title + ".pdf");
-            dictionary2.Add("Extension", "pdf");
-            dictionary2.Add("MIME Type", "application/pdf");
-            list.Add(dictionary2);
+            List<object> list = (List<object>)GlobaliBookPlistDic["Books"];
+            Dictionary<string, object> pdfInfo = new Dictionary<string, object>();
+            pdfInfo.Add("Name", trackItem.Title);
+            pdfInfo.Add("Persistent ID", trackItem.DBId.ToString("X"));
+            pdfInfo.Add("Has Artwork", false);
+            pdfInfo.Add("Kind", "unknown");
+            pdfInfo.Add("Is Protected", false);
+            pdfInfo.Add("Path", trackItem.Title + ".pdf");
+            pdfInfo.Add("Extension", "pdf");
+            pdfInfo.Add("MIME Type", "application/pdf");
+            list.Add(pdfInfo);
         }
 
         #region 事件

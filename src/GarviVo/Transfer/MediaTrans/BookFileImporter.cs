@@ -785,8 +785,7 @@ namespace GarviVo.Transfer.MediaTrans
 
         private void AddiBookInfoToPlist(ref Dictionary<string, object> GlobaliBookPlistDic, Dictionary<string, object> iBookDic,long PerID,string BookName)
         {
-            object obj = GlobaliBookPlistDic["Books"];
-            List<object> bookObject = (List<object>)obj;
+            List<object> bookObject = (List<object>)GlobaliBookPlistDic["Books"];
             Dictionary<string, object> iBookInfo = new Dictionary<string, object>();
             iBookInfo.Add("Name", GetDicValueByKey(iBookDic, "title"));
             iBookInfo.Add("Artist", GetDicValueByKey(iBookDic, "artistName"));
@@ -804,8 +803,7 @@ namespace GarviVo.Transfer.MediaTrans
 
         private static void AddPdfiBookInfoToPlist(ref Dictionary<string, object> GlobaliBookPlistDic, string iBookName, string filePath, Track track)
         {
-            object obj = GlobaliBookPlistDic["Books"];
-            List<object> bookObject = (List<object>)obj;
+            List<object> bookObject = (List<object>)GlobaliBookPlistDic["Books"];
             Dictionary<string, object> iBookInfo = new Dictionary<string, object>();
             iBookInfo.Add("Name", Path.GetFileName(filePath));
             iBookInfo.Add("Persistent ID", track.DBId.ToString("X"));
@@ -858,9 +856,8 @@ namespace GarviVo.Transfer.MediaTrans
 
         private object GetBookinfoElement(Dictionary<string, object> iBookDic,string Key)
         {
-            object obj = iBookDic["book-info"];
             object result = null;
-            Dictionary<string, object> bookInfo = (Dictionary<string, object>)obj;
+            Dictionary<string, object> bookInfo = (Dictionary<string, object>)iBookDic["book-info"];
             if (bookInfo.ContainsKey(Key))
             {
                 result = bookInfo[Key];

@@ -156,8 +156,7 @@ namespace GarviVo.Transfer.MediaTrans
         {
             if (pod != null)
             {
-                bool rt = CheckShareImporterInfo();
-                if (rt)
+                if (CheckShareImporterInfo())
                 {
                     this.pod.StartSync();
 

@@ -129,7 +129,7 @@ namespace GarviVo.Transfer.MediaTrans.PhotoTrans
         private int Query_Z_8ASSETS_ALBUMINFO(int AlbumKey)
         {
             // The return value is 0 both when the album has no rows and when MAX returns NULL.
-            int interOrValue = 0;
+            int maxAssetOrder = 0;
 
             StringBuilder strSQL = new StringBuilder();            
             strSQL.Append("SELECT MAX(Z_FOK_14ASSETS) FROM Z_8ASSETS WHERE Z_8ALBUMS=@AlbumKey");
@@ -142,15 +142,15 @@ namespace GarviVo.Transfer.MediaTrans.PhotoTrans
                 // through to 0.
                 if (val != null && !String.IsNullOrEmpty(val.ToString()))
                 {
-                    interOrValue = Convert.ToInt32(val);
+                    maxAssetOrder = Convert.ToInt32(val);
                 }
                 else
                 {
-                    interOrValue = 0;
+                    maxAssetOrder = 0;
                 }
             }
 
-            return interOrValue;
+            return maxAssetOrder;
         }
 
         /// <summary>
