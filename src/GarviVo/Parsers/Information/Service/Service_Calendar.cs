@@ -76,7 +76,7 @@ namespace GarviVo.Parsers.Information.Service
 			string plistXml = "";
 			for (int i = 0; i < calendars.Count; i++)
 			{
-				calendars[i].RecordEntityName = "com.apple.calendars.Event";
+				calendars[i].RecordEntityName = DOMAIN_CALENDARS_EVENT;
 				calendars[i].CalendarBelong = new List<string>();
 				// Every event in the batch is filed under the calendar of the first event, so a
 				// batch must target one calendar.
@@ -380,11 +380,11 @@ namespace GarviVo.Parsers.Information.Service
 				// Every calendar container is assumed to be a dictionary, and any other type
 				// throws here.
 				Dictionary<string, object> eventDicts = (Dictionary<string, object>)calendar.Value;
-				if (!eventDicts.ContainsKey("com.apple.calendars.Event"))
+				if (!eventDicts.ContainsKey(DOMAIN_CALENDARS_EVENT))
 				{
 					continue;
 				}
-				Dictionary<string, object> eventItems = (Dictionary<string, object>)eventDicts["com.apple.calendars.Event"];
+				Dictionary<string, object> eventItems = (Dictionary<string, object>)eventDicts[DOMAIN_CALENDARS_EVENT];
 				if (eventItems == null || eventItems.Count == 0)
 				{
 					if (eventItems == null)
@@ -410,7 +410,7 @@ namespace GarviVo.Parsers.Information.Service
 						{
 							switch (itkey)
 							{
-							case "com.apple.syncservices.RecordEntityName":
+							case CALENDARS_ENTITY_NAME:
 								ce.RecordEntityName = (string)(items[itkey] ?? "");
 								break;
 							case "description":
@@ -440,7 +440,7 @@ namespace GarviVo.Parsers.Information.Service
 								// The end date gets the same UTC-to-local shift as the start date.
 								ce.TimeEnded = ce.TimeEnded.AddSeconds(devicePod.DeviceInfo.TimeZoneOffsetFromUTC);
 								break;
-							case "calendar":
+							case ITEM_CALENDAR_KEY:
 							{
 								List<object> CalendarItemList = (List<object>)items[itkey];
 								if (CalendarItemList != null)
@@ -452,7 +452,7 @@ namespace GarviVo.Parsers.Information.Service
 								}
 								break;
 							}
-							case "com.apple.calendars.DisplayAlarm":
+							case DOMAIN_CALENDARS_DISPLAYALARM:
 							{
 								Dictionary<string, object> aDict = (Dictionary<string, object>)items[itkey];
 								if (aDict == null)
@@ -469,7 +469,7 @@ namespace GarviVo.Parsers.Information.Service
 								}
 								break;
 							}
-							case "com.apple.calendars.Recurrence":
+							case DOMAIN_CALENDARS_RECURRENCE:
 							{
 								ce.Recurrence = new Recurrent();
 								Dictionary<string, object> recurrenceDict = (Dictionary<string, object>)items[itkey];
@@ -523,7 +523,7 @@ namespace GarviVo.Parsers.Information.Service
 				eventItems.Add("start date", item.TimeStarted.AddSeconds(-devicePod.DeviceInfo.TimeZoneOffsetFromUTC));
 				if (!string.IsNullOrEmpty(item.RecordEntityName))
 				{
-					eventItems.Add("com.apple.syncservices.RecordEntityName", item.RecordEntityName);
+					eventItems.Add(CALENDARS_ENTITY_NAME, item.RecordEntityName);
 				}
 				if (!string.IsNullOrEmpty(item.Summary))
 				{
@@ -540,17 +540,17 @@ namespace GarviVo.Parsers.Information.Service
 				{
 					List<object> calendarlist = new List<object>();
 					calendarlist.Add(item.CalendarBelong[0]);
-					eventItems.Add("calendar", calendarlist);
+					eventItems.Add(ITEM_CALENDAR_KEY, calendarlist);
 				}
 				if (item.Alarms.Count > 0)
 				{
 					Dictionary<string, object> alarmsDict = ConvertAlarmsToDictionary(item.Alarms);
-					eventItems.Add("com.apple.calendars.DisplayAlarm", alarmsDict);
+					eventItems.Add(DOMAIN_CALENDARS_DISPLAYALARM, alarmsDict);
 				}
 				if (item.Recurrence != null)
 				{
 					Dictionary<string, object> RecurrentDict = ConvertRecurrentToDictionary(item.Recurrence);
-					eventItems.Add("com.apple.calendars.Recurrence", RecurrentDict);
+					eventItems.Add(DOMAIN_CALENDARS_RECURRENCE, RecurrentDict);
 				}
 				if (isEdit)
 				{
@@ -584,7 +584,7 @@ namespace GarviVo.Parsers.Information.Service
 					{
 						switch (itkey)
 						{
-						case "com.apple.syncservices.RecordEntityName":
+						case CALENDARS_ENTITY_NAME:
 							displayAlarm.RecordEntityName = (string)(items[itkey] ?? "");
 							break;
 						case "description":
@@ -593,7 +593,7 @@ namespace GarviVo.Parsers.Information.Service
 						case "triggerduration":
 							displayAlarm.TriggerDuration = (long)(items[itkey] ?? 0L);
 							break;
-						case "owner":
+						case ITEM_OWNER_KEY:
 						{
 							List<object> relateList = (List<object>)items[itkey];
 							if (relateList != null)
@@ -621,7 +621,7 @@ namespace GarviVo.Parsers.Information.Service
 				Dictionary<string, object> oneAlarm = new Dictionary<string, object>();
 				if (!string.IsNullOrEmpty(item.RecordEntityName))
 				{
-					oneAlarm.Add("com.apple.syncservices.RecordEntityName", item.RecordEntityName);
+					oneAlarm.Add(CALENDARS_ENTITY_NAME, item.RecordEntityName);
 				}
 				if (!string.IsNullOrEmpty(item.Description))
 				{
@@ -635,7 +635,7 @@ namespace GarviVo.Parsers.Information.Service
 				{
 					List<object> emailOwner = new List<object>();
 					emailOwner.Add(item.Owner[0]);
-					oneAlarm.Add("owner", emailOwner);
+					oneAlarm.Add(ITEM_OWNER_KEY, emailOwner);
 				}
 				alarmsAll.Add(item.Key, oneAlarm);
 			}
@@ -661,7 +661,7 @@ namespace GarviVo.Parsers.Information.Service
 						case "frequency":
 							recurrent.Frequency = (string)(items[itkey] ?? "");
 							break;
-						case "owner":
+						case ITEM_OWNER_KEY:
 						{
 							List<object> relateList = (List<object>)items[itkey];
 							if (relateList != null)
@@ -676,7 +676,7 @@ namespace GarviVo.Parsers.Information.Service
 						case "interval":
 							recurrent.Interval = (long)(items[itkey] ?? 0L);
 							break;
-						case "com.apple.syncservices.RecordEntityName":
+						case CALENDARS_ENTITY_NAME:
 							recurrent.RecordEntityName = (string)(items[itkey] ?? "");
 							break;
 						case "until":
@@ -703,13 +703,13 @@ namespace GarviVo.Parsers.Information.Service
 			}
 			if (!string.IsNullOrEmpty(recurrent.RecordEntityName))
 			{
-				itemsDict.Add("com.apple.syncservices.RecordEntityName", recurrent.RecordEntityName);
+				itemsDict.Add(CALENDARS_ENTITY_NAME, recurrent.RecordEntityName);
 			}
 			itemsDict.Add("until", recurrent.Until);
 			List<object> owners = new List<object>();
 			// Owner[0] is read without a check, so a recurrence with no owner throws here.
 			owners.Add(recurrent.Owner[0]);
-			itemsDict.Add("owner", owners);
+			itemsDict.Add(ITEM_OWNER_KEY, owners);
 			formatRecurrentDict.Add(recurrent.Key, itemsDict);
 			return formatRecurrentDict;
 		}
@@ -810,9 +810,9 @@ namespace GarviVo.Parsers.Information.Service
 								{
 									cde.DomainName = ((calendarData["title"] != null) ? calendarData["title"].ToString() : "");
 								}
-								if (calendarData.ContainsKey("com.apple.syncservices.RecordEntityName"))
+								if (calendarData.ContainsKey(CALENDARS_ENTITY_NAME))
 								{
-									cde.RecordEntityName = ((calendarData["com.apple.syncservices.RecordEntityName"] != null) ? calendarData["com.apple.syncservices.RecordEntityName"].ToString() : "");
+									cde.RecordEntityName = ((calendarData[CALENDARS_ENTITY_NAME] != null) ? calendarData[CALENDARS_ENTITY_NAME].ToString() : "");
 								}
 								if (calendarData.ContainsKey("read only"))
 								{
@@ -824,7 +824,7 @@ namespace GarviVo.Parsers.Information.Service
 							// Each calendar gets a container holding its own record under the
 							// Calendar entity. GetEventData later adds an Event entry to the same
 							// container.
-							calendarValues["com.apple.calendars.Calendar"] = (Dictionary<string, object>)item.Value;
+							calendarValues[DOMAIN_CALENDAR] = (Dictionary<string, object>)item.Value;
 							// Indexing instead of Add means a repeated calendar key replaces the
 							// earlier one.
 							AllCalendarsDic[item.Key] = calendarValues;
@@ -873,23 +873,23 @@ namespace GarviVo.Parsers.Information.Service
 					}
 					Dictionary<string, object> values = (Dictionary<string, object>)item.Value;
 					string entityName = null;
-					if (values.ContainsKey("com.apple.syncservices.RecordEntityName"))
+					if (values.ContainsKey(CALENDARS_ENTITY_NAME))
 					{
-						entityName = values["com.apple.syncservices.RecordEntityName"].ToString();
+						entityName = values[CALENDARS_ENTITY_NAME].ToString();
 					}
 					// Event records are stored under each calendar they list in "calendar"; an
 					// event naming no known calendar is dropped. Records of other types are
 					// attached to events that were stored earlier in this same reply, so events
 					// must come before their alarms and recurrences.
-					if (entityName == "com.apple.calendars.Event")
+					if (entityName == DOMAIN_CALENDARS_EVENT)
 					{
 						List<object> relatedIDs = null;
-						if (values.ContainsKey("calendar"))
+						if (values.ContainsKey(ITEM_CALENDAR_KEY))
 						{
-							object calendar = values["calendar"];
+							object calendar = values[ITEM_CALENDAR_KEY];
 							if (calendar != null && calendar is List<object>)
 							{
-								relatedIDs = (List<object>)values["calendar"];
+								relatedIDs = (List<object>)values[ITEM_CALENDAR_KEY];
 							}
 						}
 						if (relatedIDs == null || relatedIDs.Count <= 0)
@@ -928,9 +928,9 @@ namespace GarviVo.Parsers.Information.Service
 							Dictionary<string, object> events = null;
 							try
 							{
-								if (dics.ContainsKey("com.apple.calendars.Event"))
+								if (dics.ContainsKey(DOMAIN_CALENDARS_EVENT))
 								{
-									events = (Dictionary<string, object>)dics["com.apple.calendars.Event"];
+									events = (Dictionary<string, object>)dics[DOMAIN_CALENDARS_EVENT];
 								}
 							}
 							catch (Exception)
